@@ -1,0 +1,8 @@
+namespace RENLEREN.Logging
+{
+    public interface ILogProvider
+    {
+        LogManager Get();
+        void Set(LogManager log);
+    }
+}

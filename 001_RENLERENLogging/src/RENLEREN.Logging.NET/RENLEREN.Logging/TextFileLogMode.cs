@@ -1,0 +1,9 @@
+namespace RENLEREN.Logging
+{
+    public enum TextFileLogMode : int
+    {
+        Full = 0,
+
+        Basic = 1
+    }
+}

@@ -1,0 +1,6 @@
+namespace RENLEREN.Common
+{
+    public class ArrayHelper
+    {
+    }
+}

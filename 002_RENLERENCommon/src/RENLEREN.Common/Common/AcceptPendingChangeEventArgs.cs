@@ -1,0 +1,4 @@
+namespace RENLEREN.Common
+{
+    public delegate void AcceptPendingChangeHandler(object sender, AcceptPendingChangeEventArgs e);
+}

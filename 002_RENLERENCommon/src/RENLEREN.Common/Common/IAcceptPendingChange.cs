@@ -1,0 +1,7 @@
+namespace RENLEREN.Common
+{
+    public interface IAcceptPendingChange
+    {
+        event AcceptPendingChangeHandler PendingChange;
+    }
+}

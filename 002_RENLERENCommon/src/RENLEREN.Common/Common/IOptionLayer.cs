@@ -1,0 +1,7 @@
+namespace RENLEREN.Common
+{
+    public interface IOptionLayer
+    {
+        LayerOptions Options { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace RENLEREN.Common
+{
+    public interface IStringNormalizer
+    {
+        string Normalize(string sourceText);
+    }
+}

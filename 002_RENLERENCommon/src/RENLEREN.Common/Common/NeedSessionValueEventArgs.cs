@@ -1,0 +1,4 @@
+namespace RENLEREN.Common
+{
+    public delegate void NeedSessionValueEventHandler(NeedSessionValueEventArgs e);
+}

@@ -1,0 +1,8 @@
+namespace RENLEREN.Common
+{
+    public enum ResquestStatus
+    {
+        Error = 0,
+        Sucess = 1,
+    }
+}

@@ -1,0 +1,9 @@
+namespace RENLEREN.Common
+{
+    public enum TipoMensagemLog
+    {
+        SQL,
+        ERROR,
+        DEBUG,
+    }
+}

@@ -1,0 +1,11 @@
+namespace RENLEREN.Common.DAL.ComandoSql
+{
+	public interface ISelectJoin
+	{
+		ISelect Select();
+
+		ISelect Select(string alias);
+
+		ISelect Select(string alias, bool selectAllColumns);
+	}
+}

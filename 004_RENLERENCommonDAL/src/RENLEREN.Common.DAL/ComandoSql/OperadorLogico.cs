@@ -1,0 +1,3 @@
+namespace RENLEREN.Common.DAL.ComandoSql
+{
+}

@@ -1,0 +1,7 @@
+namespace RENLEREN.Common.DAL
+{
+	public interface ICancellableCommand
+	{
+		void Cancel();
+	}
+}

@@ -1,0 +1,7 @@
+namespace RENLEREN.Common.Types
+{
+    public interface ISurrogateKey
+    {
+        long ID { get; set; }
+    }
+}
