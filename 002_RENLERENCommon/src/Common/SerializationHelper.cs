@@ -404,7 +404,7 @@ namespace RENLEREN.Common
             catch (Exception ex)
             {
                 string resultMessage = string.Format("Ocorreu um erro ao tentar deserializar o XML para o tipo {0}. O Conteúdo do arquivo não corresponde a um Xml válido.\r\n", typeof(T)) + ex.Message;
-                LogManager.Error(resultMessage, xmlContent: xmlContent);
+                LogManager.Error(resultMessage, details: xmlContent);
                 LogManager.EnterException(ex);
                 throw new XmlException(resultMessage);
             }
@@ -456,7 +456,7 @@ namespace RENLEREN.Common
             {
                 Exception wex = new Exception(string.Format("Ocorreu um erro ao tentar deserializar o XML para o tipo {0}.", type), ex);
                 LogManager.EnterException(wex);
-                LogManager.Debug("Conteúdo do Xml que não foi possível Deserializar.", xmlContent: document.OuterXml);
+                LogManager.Debug("Conteúdo do Xml que não foi possível Deserializar.", details: document.OuterXml);
                 throw wex;
             }
             finally

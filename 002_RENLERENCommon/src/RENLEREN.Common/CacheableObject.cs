@@ -87,4 +87,37 @@ namespace RENLEREN.Common {
 
         private static Dictionary<string, object> _defaultRepository = new Dictionary<string, object>();
 	}
+
+    /// <summary>
+    /// Valor que será guardado no cache externo.
+    /// </summary>
+    public class CacheStoringEventArgs : EventArgs {
+        public CacheStoringEventArgs(string key, object value) {
+            Key = key;
+            Value = value;
+        }
+
+        public string Key { get; private set; }
+        public object Value { get; private set; }
+    }
+
+    /// <summary>
+    /// Pedido de um valor do cache externo; o manipulador define Value quando o tem.
+    /// </summary>
+    public class CacheRetrievingEventArgs : EventArgs {
+        private object _value;
+
+        public CacheRetrievingEventArgs(string key) {
+            Key = key;
+        }
+
+        public string Key { get; private set; }
+
+        public object Value {
+            get { return _value; }
+            set { _value = value; ValueSpecified = true; }
+        }
+
+        public bool ValueSpecified { get; private set; }
+    }
 }

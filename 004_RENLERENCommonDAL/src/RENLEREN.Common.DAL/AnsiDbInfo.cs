@@ -5,7 +5,7 @@ using System.Text;
 using RENLEREN.Common.Data;
 namespace RENLEREN.Common.DAL
 {
-    internal class AnsiDbInfo : IDbInfoProvider
+    internal partial class AnsiDbInfo : IDbInfoProvider
     {
         private DataProvider dbProvider;
         private ConnectionContext connection;

@@ -39,25 +39,25 @@ namespace RENLEREN.VoucherPublisher.Core
         {
             if (string.IsNullOrEmpty(this.SourceDirectory))
             {
-                LogProvider.LogAtual.AddMensagem("Diretório de origem não especificado.", TipoMensagemLog.Erro);
+                LogProvider.LogAtual.AddMensagem("Diretório de origem não especificado.", TipoMensagemLog.ERROR);
                 return false;
             }
 
             if (!Directory.Exists(this.SourceDirectory))
             {
-                LogProvider.LogAtual.AddMensagem(string.Format("Diretório de origem especificado não existe: {0}", this.SourceDirectory), TipoMensagemLog.Erro);
+                LogProvider.LogAtual.AddMensagem(string.Format("Diretório de origem especificado não existe: {0}", this.SourceDirectory), TipoMensagemLog.ERROR);
                 return false;
             }
 
             if (string.IsNullOrEmpty(this.DestinyDirectory))
             {
-                LogProvider.LogAtual.AddMensagem("Diretório de destino não especificado.", TipoMensagemLog.Erro);
+                LogProvider.LogAtual.AddMensagem("Diretório de destino não especificado.", TipoMensagemLog.ERROR);
                 return false;
             }
 
             if (this.FileExtensions == null || !this.FileExtensions.Any())
             {
-                LogProvider.LogAtual.AddMensagem("As extenções permitidas não foram especificadas.", TipoMensagemLog.Erro);
+                LogProvider.LogAtual.AddMensagem("As extenções permitidas não foram especificadas.", TipoMensagemLog.ERROR);
                 return false;
             }
 
@@ -172,17 +172,17 @@ namespace RENLEREN.VoucherPublisher.Core
             if (!string.IsNullOrEmpty(additionalMessage))
             {
                 strbuilder.AppendLine(additionalMessage);
-                LogProvider.LogAtual.AddMensagem(additionalMessage, TipoMensagemLog.Erro);
+                LogProvider.LogAtual.AddMensagem(additionalMessage, TipoMensagemLog.ERROR);
             }
 
             else if(ex is UnauthorizedAccessException)
             {
                 strbuilder.AppendLine("Falha de autorização. Talvez o usuário não possua as permissões necessárias para executar o serviço.");
-                LogProvider.LogAtual.AddMensagem("Falha de autorização. Talvez o usuário não possua as permissões necessárias para executar o serviço.", TipoMensagemLog.Erro);
+                LogProvider.LogAtual.AddMensagem("Falha de autorização. Talvez o usuário não possua as permissões necessárias para executar o serviço.", TipoMensagemLog.ERROR);
             }
 
             strbuilder.AppendLine(string.Format("{0}\t{1}", ex.Message, ex.InnerException));
-            LogProvider.LogAtual.AddMensagem(string.Format("{0}\t{1}", ex.Message, ex.InnerException), TipoMensagemLog.Erro);
+            LogProvider.LogAtual.AddMensagem(string.Format("{0}\t{1}", ex.Message, ex.InnerException), TipoMensagemLog.ERROR);
 
             EventLogHelper.WriteLogUsingAppName(strbuilder.ToString(), System.Diagnostics.EventLogEntryType.Error);
         }
@@ -218,7 +218,7 @@ namespace RENLEREN.VoucherPublisher.Core
         {
             string strCommand = string.Format("SELECT COUNT(1) FROM renlerenshare.comprovanteescaneado WHERE chaveacesso='{0}';", chaveAcesso);
             var db = new DataProvider(this.connectionContext);
-            var result = BancoDados.Cast.ToInt32(db.ExecuteScalar(strCommand));
+            var result = RENLEREN.Common.DAL.BancoDados.Cast.ToInt32(db.ExecuteScalar(strCommand));
             return (result > 0);
         }
     }

@@ -183,7 +183,7 @@ namespace RENLEREN.Logging
             return sbMessage.ToString();
         }
 
-        public static TextFileLogWriter CreateNew(string folder, TextFileLogMode mode)
+        public static TextFileLogWriter CreateNew(string folder, TextFileLogMode mode = TextFileLogMode.Full)
         {
             TextFileLogWriter wr = new TextFileLogWriter(mode);
 

@@ -1,7 +1,4 @@
 using RENLEREN.Common.Data;
-using RENLEREN.Common.Data.Xml;
-using RENLEREN.Common.ExceptionManager;
-using RENLEREN.Common.Networking;
 using RENLEREN.Logging;
 using Microsoft.Win32;
 using System;

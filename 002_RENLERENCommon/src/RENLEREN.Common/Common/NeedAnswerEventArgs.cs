@@ -48,4 +48,20 @@ namespace RENLEREN.Common
     }
 
     public delegate void NeedAnswerEventHandler(object sender, NeedAnswerEventArgs e);
+
+    /// <summary>
+    /// Pergunta que precisa de resposta, com as opções de resposta permitidas.
+    /// </summary>
+    public class NeedAnswerEventArgs : System.EventArgs
+    {
+        public NeedAnswerEventArgs(string question, AnswerOptions options)
+        {
+            Question = question;
+            Options = options;
+        }
+
+        public string Question { get; private set; }
+        public AnswerOptions Options { get; private set; }
+        public AnswerValues Answer { get; set; }
+    }
 }

@@ -5,5 +5,6 @@ namespace RENLEREN.Common
         SQL,
         ERROR,
         DEBUG,
+        Info,
     }
 }

@@ -7,7 +7,6 @@ using System.Data.SqlClient;
 using System.Data;
 using System.Collections.Generic;
 using System.Collections;
-using RENLEREN.Common.DataAttributes;
 
 namespace RENLEREN.Common
 {
@@ -108,12 +107,12 @@ namespace RENLEREN.Common
             }
         }
 
-        public static T EnumValueOf<T>(string value) where T : struct, IConvertible
+        public static T EnumValueOf<T>(this string value) where T : struct, IConvertible
         {
             return EnumValueOf<T>(value, default(T));
         }
 
-        public static T EnumValueOf<T>(string value, T defaultValue) where T : struct, IConvertible
+        public static T EnumValueOf<T>(this string value, T defaultValue) where T : struct, IConvertible
         {
             T enumValue;
 

@@ -194,7 +194,7 @@ namespace RENLEREN.Common
             {
                 if (this.LogAtivo)
                 {
-                    logFile = new FileInfo(Path.Combine(Ambiente.AppDirectory.FullName, pDiretorioRelativo ?? "Log", logName));
+                    logFile = new FileInfo(Path.Combine(Ambiente.AppDirectory, pDiretorioRelativo ?? "Log", logName));
                     this.CriarSeNaoExistir();
                 }
             }

@@ -7,6 +7,31 @@ using System.Xml.Serialization;
 namespace RENLEREN.Common
 {
     #region Operators
+    public enum CriteriaConnector
+    {
+        AND,
+        OR,
+    }
+
+    public enum CriteriaOperator
+    {
+        EqualTo,
+        NotEqualTo,
+        GreaterThan,
+        GreaterOrEqualThan,
+        LessThan,
+        LessOrEqualThan,
+        Between,
+    }
+
+    /// <summary>
+    /// Item de critério (condição ou grupo) ligado ao anterior pelo Connector.
+    /// </summary>
+    public interface IPluggableCriteria
+    {
+        CriteriaConnector Connector { get; set; }
+    }
+
     public class CriteriaHelper
     {
         public static string GetOperatorSign(CriteriaOperator criteriaOperator)

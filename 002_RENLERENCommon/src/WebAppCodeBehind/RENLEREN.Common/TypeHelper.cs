@@ -8,7 +8,7 @@ namespace RENLEREN.Common
     /// <summary>
     ///     Provides Some Type Conversion Helpers
     /// </summary>
-    public class TypeHelper
+    public static class TypeHelper
     {
         /// <summary>
         ///     Performs a Type Conversion using the System.Convert class (IConvertible Interface.
@@ -345,7 +345,7 @@ namespace RENLEREN.Common
 
         static readonly Regex rgTime = new Regex(@"^\d{2}:\d{2}(:\d{2})?",RegexOptions.Compiled);
 
-        public static T NullSafeCast<T>(object value)
+        public static T NullSafeCast<T>(this object value)
         {
             if (value == null)
             {

@@ -524,7 +524,7 @@ namespace RENLEREN.Common.DAL
             {
                 OpenConnection();
 
-                genericResult.Status = ResultStatus.Success;
+                genericResult.Status = ResultStatus.Sucess;
             }
             catch (Exception ex)
             {
@@ -595,7 +595,7 @@ namespace RENLEREN.Common.DAL
         public DateTime ServerCurrentDateTime()
         {
             var clause = "";
-            if (ConnectionContext.Sgbd == SGBD.Postgres_DevArt)
+            if (ConnectionContext.Sgbd == SGBD.PostgreSQL)
             {
                 clause = "SELECT NOW() ";
             }
@@ -632,14 +632,14 @@ namespace RENLEREN.Common.DAL
                 ConnectionContext.Log.AddEntry(LogEntryType.Sql
                                                 , "Instrução do tipo " + sqlTypeDesc + (InTransaction ? " (em transação)" : string.Empty)
                                                 , category: sqlTypeDesc
-                                                , code: sqlCommand
+                                                , details: sqlCommand
                                                 , elapsedTime: elapsedTime);
             }
 
             if (elapsedTime > TimeSpan.FromSeconds(1))
             {
                 ConnectionContext.Log.AddWarn("Comando SQL com baixa performance. Tempo de execução: " + elapsedTime.Pretty() + "."
-                                            , code: IsLongCommand ? sqlCommand : sqlCommand2);
+                                            , details: IsLongCommand ? sqlCommand : sqlCommand2);
             }
 
             var args = new SqlCommandCompleteEventArgs(ConnectionContext, sqlCommand, elapsedTime);
@@ -651,11 +651,11 @@ namespace RENLEREN.Common.DAL
         {
             var logger = ConnectionContext.Log;
 
-            logger.AddEntry(LogEntryType.InfoFinishLine, RemovePassword(ConnectionContext.ConnectionString));
+            logger.AddEntry(LogEntryType.Info, RemovePassword(ConnectionContext.ConnectionString));
 
             if (ex is SqlException)
             {
-                logger.AddEntry(LogEntryType.Warn, ex.Message, null, 0, null, sqlCommand, false, elapsedTime);
+                logger.AddEntry(LogEntryType.Warning, ex.Message, null, 0, null, sqlCommand, false, elapsedTime);
             }
             else
             {

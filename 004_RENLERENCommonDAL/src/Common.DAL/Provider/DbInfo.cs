@@ -19,7 +19,7 @@ namespace RENLEREN.Common.DAL
 
         private void InitializeDbInforProvider(SGBD sgbd)
         {
-            if        (sgbd == SGBD.Postgres_DevArt)
+            if        (sgbd == SGBD.PostgreSQL)
             {
                 dbinfoProvider = new PgsqlDbInfo(connection);
             }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using RENLEREN.Common.Types.DataBase;
+using static RENLEREN.Common.Types.DataBase;
 
 namespace RENLEREN.Common.DAL.ComandoSql
 {

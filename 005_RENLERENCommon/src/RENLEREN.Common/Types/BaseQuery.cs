@@ -1,4 +1,3 @@
-using RENLEREN.Common.Core.Model;
 using RENLEREN.Common.Attributes;
 using System.Data;
 using System;

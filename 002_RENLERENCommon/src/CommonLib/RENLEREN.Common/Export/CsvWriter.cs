@@ -1,7 +1,6 @@
 using RENLEREN.Common.Export;
 using System;
 using System.Data;
-using RENLEREN.Common.Logging;
 
 namespace RENLEREN.Common.Export {
     /// <summary>

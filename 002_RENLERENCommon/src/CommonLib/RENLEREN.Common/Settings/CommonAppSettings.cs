@@ -6,7 +6,7 @@ namespace RENLEREN.Common.Settings {
         [System.ComponentModel.Browsable(false)]
         public static string Path {
             get {
-                return System.IO.Path.Combine(Ambiente.AppDirectory.FullName, FileName);
+                return System.IO.Path.Combine(Ambiente.AppDirectory, FileName);
             }
         }
         public CommonAppSettings() {

@@ -21,7 +21,7 @@ namespace RENLEREN.Common.Settings {
 
         public static string Path {
             get {
-                string path = Ambiente.AppDirectory.FullName;
+                string path = Ambiente.AppDirectory;
                 if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["SecuritySettingsDirectory"])) {
                     path = System.IO.Path.Combine(path, ConfigurationManager.AppSettings["SecuritySettingsDirectory"]);
                 }

@@ -160,14 +160,14 @@ namespace RENLEREN.Common.Helpers
                     {
                         var refValue = GetPropertyValue(clonedObject, pInfo);
 
-                        if (cloneSettings.ValueType == CloneValueTypeOption.Value)
+                        if (cloneSettings.ValueType == CloneType.ByVal)
                         {
                             var clonedValue = Clone(value);
                         }
                     }
                     else
                     {
-                        SetPropertyValue(clonedObject, pInfo, cloneSettings.ValueType == CloneValueTypeOption.Value ? Clone(value) : value);
+                        SetPropertyValue(clonedObject, pInfo, cloneSettings.ValueType == CloneType.ByVal ? Clone(value) : value);
                     }
                 }
             }

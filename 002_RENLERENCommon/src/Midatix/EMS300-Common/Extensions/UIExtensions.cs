@@ -16,6 +16,8 @@ namespace System.ComponentModel
         }
     }
 
+    public delegate void ListRemovingEventHandler(object sender, ListRemovingEventArgs e);
+
     public class BindingListPlus<T> : BindingList<T>
     {
         public BindingListPlus()

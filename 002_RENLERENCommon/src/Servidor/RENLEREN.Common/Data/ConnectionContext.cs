@@ -95,6 +95,11 @@ namespace RENLEREN.Common
         }
 
         /// <summary>
+        /// Log em arquivo texto da aplicação (LogProvider.LogAtual), cujas opções SqlLog, ErrorLog e DebugLog são definidas por aqui.
+        /// </summary>
+        public LogProvider LogFile { get { return LogProvider.LogAtual; } }
+
+        /// <summary>
         /// Obtem ou define o nome do banco de dados
         /// </summary>
         public string Name { get; set; }

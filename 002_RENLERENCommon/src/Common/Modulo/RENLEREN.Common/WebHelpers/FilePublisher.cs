@@ -36,7 +36,7 @@ namespace RENLEREN.Common.WebHelpers
             {
                 if (width > 0 && height > 0)
                 {
-                    img = Drawning.GenerateThumbnail(img, width, height);
+                    img = Desenho.GenerateThumbnail(img, width, height);
                 }
                 img.Save(_absoluteUrlFilePath);
             }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using RENLEREN.Common.Attributes;
-using RENLEREN.Common.Types.DataBase;
+using static RENLEREN.Common.Types.DataBase;
 using SchemaDataType = RENLEREN.Common.Types.DataBase.DataTypes;
 
 namespace RENLEREN.Common.DAL.ComandoSql
@@ -250,10 +250,10 @@ namespace RENLEREN.Common.DAL.ComandoSql
             var valor = "NULL";
             switch (pValorEspecial)
             {
-                case FunctionValues.GetDate:
+                case FunctionValues.CurrentDate:
                     valor = "CURRENT_DATE";
                     break;
-                case FunctionValues.GetTimestamp:
+                case FunctionValues.CurrentTimestamp:
                     valor = "CURRENT_TIMESTAMP";
                     break;
             }

@@ -1,6 +1,6 @@
 using System;
 using RENLEREN.Common.Attributes;
-using RENLEREN.Common.Types.DataBase;
+using static RENLEREN.Common.Types.DataBase;
 using System.Data;
 using System.Collections.Generic;
 

@@ -1,0 +1,11 @@
+namespace RENLEREN.Common.Results
+{
+    public enum ResultStatus
+    {
+        None,
+        Sucess,
+        Error,
+        Failed,
+        Aborted,
+    }
+}
