@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace RENLEREN.UtilApps.ScriptGenerator
 {
@@ -10,7 +11,7 @@ namespace RENLEREN.UtilApps.ScriptGenerator
         public static IEnumerable<string> EnumerateFiles(string directory,
             bool allDirectories)
         {
-            foreach (var filename in Directory.EnumerateFileSystemEntries(directory))
+            foreach (var filename in Directory.EnumerateFileSystemEntries(directory).OrderBy(x => x, System.StringComparer.OrdinalIgnoreCase))
             {
                 var attributes = File.GetAttributes(filename);
                 if ((attributes & FileAttributes.Directory) == FileAttributes.Directory)

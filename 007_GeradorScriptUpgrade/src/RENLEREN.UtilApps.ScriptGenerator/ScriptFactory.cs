@@ -29,7 +29,7 @@ namespace RENLEREN.UtilApps.ScriptGenerator
 		private Regex rgDelete = new Regex(@"^DELETE[\s\t\r\n]+FROM[\s\t\r\n]+((?<schema>[\w\d_]+)\.)?(?<tabela>[\w\d_]+)\b", RegexOptions.Singleline | RegexOptions.IgnoreCase);
 		private Regex rgAddColumn = new Regex(@"^ALTER\s+TABLE\s+((?<schema>[\w\d_]+)\.)?(?<tabela>[\w\d_]+)\s+ADD\s+(COLUMN\s+)?(?<coluna>[\w\d_]+)\b", RegexOptions.Singleline | RegexOptions.IgnoreCase);
 		private Regex rgDropColumn = new Regex(@"^ALTER\s+TABLE\s+((?<schema>[\w\d_]+)\.)?(?<tabela>[\w\d_]+)\s+DROP(\s+COLUMN)?(\s+IF\s+EXISTS)?\s+(?<coluna>[\w\d_]+)\b", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-		private Regex rgCreateIndex = new Regex(@"CREATE\s+(UNIQUE\s+)?INDEX\s+(?<indice>[\w\d_]+)\s+ON\s+(?<tabela>[\w\d_]+)\b", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+		private Regex rgCreateIndex = new Regex(@"CREATE\s+(UNIQUE\s+)?INDEX\s+(?<indice>[\w\d_]+)\s+ON\s+((?<schema>[\w\d_]+)\.)?(?<tabela>[\w\d_]+)\b", RegexOptions.Singleline | RegexOptions.IgnoreCase);
 		private Regex rgAddConstraint = new Regex(@"ALTER\sTABLE\s((?<schema>[\w\d_]+)\.)?(?<tabela>[\w\d_]+)\s+ADD\s+CONSTRAINT\s+(?<constraint>[\w\d_]+)\s+(?<tipoConstraint>FOREIGN\s+KEY|PRIMARY\sKEY|UNIQUE|CHECK)\b", RegexOptions.Singleline | RegexOptions.IgnoreCase);
 		private Regex rgRenameConstraint = new Regex(@"ALTER\sTABLE\s((?<schema>[\w\d_]+)\.)?(?<tabela>[\w\d_]+)\s+RENAME\s+CONSTRAINT\s+(?<constraint>[\w\d_]+)\s+TO\s+(?<novonome>[\w\d_]+)", RegexOptions.Singleline | RegexOptions.IgnoreCase);
 		private Regex rgDropConstraint = new Regex(@"\bALTER\s+TABLE\s+((?<schema>[\w\d_]+)\.)?(?<tabela>[\w\d_]+)\s+DROP\s+CONSTRAINT\s+(?<constraint>[\w\d_]+)", RegexOptions.Singleline | RegexOptions.IgnoreCase);
