@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RENLEREN.Tests
 {
     /// <summary>
@@ -14,6 +16,15 @@ namespace RENLEREN.Tests
         public const string User = "renleren";
         public const string Password = "renleren";
         public const string Database = "renleren";
+
+        static TestPostgres()
+        {
+            // The test host has no entry assembly, which RENLEREN.Logging takes for an ASP.NET application; asking System.Web
+            // then swaps Mono's configuration for the web one and the test's App.config is lost. Run as the programs do.
+            Type helper = Type.GetType("RENLEREN.Logging.EnvironmentHelper, RENLEREN.Logging");
+            if (helper != null)
+                helper.GetField("_isWebApplicationp", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, (bool?)false);
+        }
 
         public static string ConnectionString(string database = Database)
         {
