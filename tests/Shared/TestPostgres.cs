@@ -61,6 +61,15 @@ namespace RENLEREN.Tests
             return name;
         }
 
+        /// <summary>A file of this repository, by its path from the repository's root.</summary>
+        public static string RepositoryFile(string relativePath)
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "RENLEREN.sln")))
+                dir = dir.Parent;
+            return Path.Combine(dir.FullName, relativePath);
+        }
+
         public static string NewTempDirectory()
         {
             string dir = Path.Combine(Path.GetTempPath(), "renleren-tests", Guid.NewGuid().ToString("N"));
