@@ -62,10 +62,11 @@ namespace RENLEREN.Common.Tests
     public class RegexHelperTests
     {
         [Fact]
-        public void Replace_ReplacesAtMostCountMatches()
+        public void Replace_ReplacesTheFirstGroupOfAtMostCountMatches()
         {
-            Assert.Equal("a IS NULL AND b = NULL", RegexHelper.Replace("a = NULL AND b = NULL", @"(\s*=\s*)NULL\b", RegexOptions.IgnoreCase, " IS NULL", 1));
-            Assert.Equal("a IS NULL AND b IS NULL", RegexHelper.Replace("a = null AND b = NULL", @"(\s*=\s*)NULL\b", RegexOptions.IgnoreCase, " IS NULL", -1));
+            Assert.Equal("a IS NULL AND b = NULL", RegexHelper.Replace("a = NULL AND b = NULL", @"(\s*=\s*)NULL\b", RegexOptions.IgnoreCase, " IS ", 1));
+            Assert.Equal("a IS null AND b IS NULL", RegexHelper.Replace("a = null AND b = NULL", @"(\s*=\s*)NULL\b", RegexOptions.IgnoreCase, " IS ", -1));
+            Assert.Equal("x-y-z", RegexHelper.Replace("x y z", @"\s", RegexOptions.None, "-", 2));
         }
     }
 }

@@ -165,7 +165,7 @@ namespace RENLEREN.Common.DAL
                           NULL
                        END AS decimalprecision,
                        attnotnull AS required,
-                       CASE WHEN pdef.adsrc IS NULL THEN 'NULL' ELSE pdef.adsrc END || '::' || pt.typname AS defaultvalue,
+                       CASE WHEN pdef.adbin IS NULL THEN 'NULL' ELSE pg_get_expr(pdef.adbin, pdef.adrelid) END || '::' || pt.typname AS defaultvalue,
                        SUBSTRING(pdesc.description FROM '[[:alnum:]].*') AS comment
                     FROM
                        pg_catalog.pg_class pc
