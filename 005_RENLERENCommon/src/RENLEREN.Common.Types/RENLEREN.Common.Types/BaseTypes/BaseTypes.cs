@@ -99,7 +99,9 @@ namespace RENLEREN.Common.Types
             if (objToFill.GetType() != objOrigin.GetType())
                 throw new NotSupportedException(String.Format("Tipos incompatíveis: {0} x {1}", objOrigin.GetType().FullName, objToFill.GetType().FullName));
 
-            objOrigin = Clone(objToFill);
+            object copy = Clone(objOrigin);
+            foreach (PropertyInfo prop in copy.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanWrite && p.GetIndexParameters().Length == 0))
+                prop.SetValue(objToFill, prop.GetValue(copy, null), null);
         }
 
         protected virtual void OnPropertyChanging(string name, object oldValue, object newValue)
