@@ -17,10 +17,14 @@ namespace RENLEREN.Tests
         public const string Password = "renleren";
         public const string Database = "renleren";
 
-        static TestPostgres()
+        /// <summary>
+        /// Runs when the test assembly loads. The test host has no entry assembly, which RENLEREN.Logging takes for an
+        /// ASP.NET application; asking System.Web then swaps Mono's configuration for the web one and the test's
+        /// App.config is lost. The tests run as the programs do.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void RunAsAProgram()
         {
-            // The test host has no entry assembly, which RENLEREN.Logging takes for an ASP.NET application; asking System.Web
-            // then swaps Mono's configuration for the web one and the test's App.config is lost. Run as the programs do.
             Type helper = Type.GetType("RENLEREN.Logging.EnvironmentHelper, RENLEREN.Logging");
             if (helper != null)
                 helper.GetField("_isWebApplicationp", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, (bool?)false);
@@ -76,5 +80,13 @@ namespace RENLEREN.Tests
             Directory.CreateDirectory(dir);
             return dir;
         }
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
     }
 }
