@@ -94,6 +94,9 @@ namespace RENLEREN.Common.Tests
             }
             Assert.True(Math.Abs((db.ServerCurrentDateTime() - DateTime.Now).TotalMinutes) < 5);
             Assert.Contains("renleren", db.GetAllDatabases());
+            Assert.Contains("produto", db.GetAllTables());
+            Assert.Equal(1, db.ExecuteNonQueryAsync("UPDATE " + table + " SET preco = 3 WHERE id = 1").Result);
+            Assert.Equal(3m, db.ExecuteDictionaryAsync("SELECT preco FROM " + table + " WHERE id = 1").Result["preco"]);
 
             Assert.Throws<SqlException>(() => db.ExecuteNonQuery("SELEC 1"));
             Assert.Single(failed);
@@ -153,7 +156,7 @@ namespace RENLEREN.Common.Tests
         public void SchemaInformation_FromPostgresCatalogs()
         {
             TestPostgres.Psql(TestPostgres.Database, "CREATE VIEW " + _schema + ".ativos AS SELECT id FROM " + _schema + ".produto WHERE ativo");
-            var info = new DbInfo(ConnectionContext.GetDefaultConnection());
+            var info = new RENLEREN.Common.BLL.DbInfo(ConnectionContext.GetDefaultConnection());
 
             Assert.Contains(_schema, info.GetSchemaNames());
             Assert.Equal(new[] { "produto" }, info.GetTableNames(_schema));
@@ -164,7 +167,7 @@ namespace RENLEREN.Common.Tests
             Assert.Equal(typeof(decimal?), columns[2].Type);
             Assert.True(info.GetDbSize("renleren") > 0);
             Assert.StartsWith("PostgreSQL", info.GetDbmsDescription());
-            Assert.Contains("ativo", RENLEREN.Common.DAL.BancoDados.View.GetViewDefinition(ConnectionContext.GetDefaultConnection(), _schema, "ativos"));
+            Assert.Contains("ativo", RENLEREN.Common.BLL.BancoDados.View.PegarDefinicicao(ConnectionContext.GetDefaultConnection(), _schema, "ativos"));
         }
 
         [Fact]

@@ -578,7 +578,7 @@ namespace RENLEREN.Common.DAL
 
             foreach (DataRow row in chema.Rows)
             {
-                tables.Add(row[0] as string);
+                tables.Add(row["table_name"] as string);
             }
 
             CloseConnection();
@@ -767,7 +767,7 @@ namespace RENLEREN.Common.DAL
         /// <returns></returns>
         protected async Task<DbCommand> CreateCommandAsync(string sqlCommand)
         {
-            if (_createConnectionTask != null)
+            if (_createConnectionTask != null && ConnectionContext.DbConnection != null)
                 await _createConnectionTask;
             else
             {

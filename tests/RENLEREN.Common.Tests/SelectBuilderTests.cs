@@ -1,0 +1,47 @@
+using System.Data;
+using RENLEREN.Common.DAL;
+using RENLEREN.Common.DAL.ComandoSql;
+using RENLEREN.Tests;
+using Xunit;
+
+namespace RENLEREN.Common.Tests
+{
+    public class SelectBuilderTests
+    {
+        public enum selcliente { id, nome }
+
+        public enum selpedido { id, idcliente, valor }
+
+        [Fact]
+        public void Select_JoinWhereAndOrderBy_RunOnPostgres()
+        {
+            TestPostgres.Psql(TestPostgres.Database,
+                "DROP TABLE IF EXISTS selpedido, selcliente; CREATE TABLE selcliente (id int, nome text); CREATE TABLE selpedido (id int, idcliente int, valor numeric);" +
+                "INSERT INTO selcliente VALUES (1, 'ana'), (2, 'bia'), (3, 'caio'); INSERT INTO selpedido VALUES (10, 1, 5), (11, 2, 50), (12, 3, 500), (13, 2, 70)");
+
+            var select = new Select<selcliente>("c").AddColumn(selcliente.nome).OrderBy(selcliente.nome);
+            select.Join<selpedido>("p").AddOn(selcliente.id, selpedido.idcliente).Select().AddColumn(selpedido.valor);
+            select.Where.AddBetween(selcliente.id, DbType.Int32, 2, 3);
+            select.Where.AddLiteral("p.valor > 60", OperadorLogico.AND);
+
+            DataTable rows = new DataProvider(ConnectionContext.GetDefaultConnection()).ExecuteDataTable(select.ToString());
+
+            Assert.Equal(2, rows.Rows.Count);
+            Assert.Equal("bia", rows.Rows[0]["nome"]);
+            Assert.Equal(70m, rows.Rows[0]["valor"]);
+            Assert.Equal("caio", rows.Rows[1]["nome"]);
+        }
+
+        [Fact]
+        public void ValueFormatting_ForWhereAndArgumentLists()
+        {
+            Assert.Equal("'O''Brien'", "O'Brien".ToSqlValue());
+            Assert.Equal("preco >= 10.5", 10.5m.SqlFormat("preco", OperadorRelacional.MaiorOuIgual).Trim());
+
+            var args = new ArgumentBuilder();
+            args.Append("int", 1);
+            args.Append("varchar", "a");
+            Assert.Equal("1, 'a'", args.ToString());
+        }
+    }
+}
