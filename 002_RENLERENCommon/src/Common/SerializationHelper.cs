@@ -545,6 +545,7 @@ namespace RENLEREN.Common
                             if (valRX == null && xmlNode != null)
                             {
                                 valRX = Activator.CreateInstance(property.PropertyType);
+                                property.SetValue(objectToMerge, valRX, null);
                             }
 
                             Merge(valRX, xmlNode as XmlElement);
