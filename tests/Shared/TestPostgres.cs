@@ -18,16 +18,19 @@ namespace RENLEREN.Tests
         public const string Database = "renleren";
 
         /// <summary>
-        /// Runs when the test assembly loads. The test host has no entry assembly, which RENLEREN.Logging takes for an
+        /// Runs when the test assembly loads. The test host has no entry assembly, which RENLEREN.Logging and Ambiente take for an
         /// ASP.NET application; asking System.Web then swaps Mono's configuration for the web one and the test's
         /// App.config is lost. The tests run as the programs do.
         /// </summary>
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void RunAsAProgram()
         {
-            Type helper = Type.GetType("RENLEREN.Logging.EnvironmentHelper, RENLEREN.Logging");
-            if (helper != null)
-                helper.GetField("_isWebApplicationp", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, (bool?)false);
+            foreach (string field in new[] { "RENLEREN.Logging.EnvironmentHelper, RENLEREN.Logging:_isWebApplicationp", "RENLEREN.Common.Ambiente, RENLEREN.Common:_isAspNetApp" })
+            {
+                Type type = Type.GetType(field.Split(':')[0]);
+                if (type != null)
+                    type.GetField(field.Split(':')[1], System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, (bool?)false);
+            }
         }
 
         public static string ConnectionString(string database = Database)

@@ -198,7 +198,10 @@ namespace RENLEREN.Common
                             {
                                 // reintegração de propriedades que são classes
                                 if (value == null && xmlNode != null)
+                                {
                                     value = Activator.CreateInstance(property.PropertyType);
+                                    property.SetValue(objectToMerge, value, null);
+                                }
 
                                 Merge(value, xmlNode as XmlElement);
                             }

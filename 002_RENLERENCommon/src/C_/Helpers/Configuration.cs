@@ -157,6 +157,7 @@ namespace RENLEREN.Common.Helpers
                     }
 
                     runtime.Element(XName.Get("loadFromRemoteSources")).SetAttributeValue(XName.Get("enabled"), enabled);
+                    xdoc.Save(filePath);
                 }
             }
         }

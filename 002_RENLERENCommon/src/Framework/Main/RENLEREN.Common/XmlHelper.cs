@@ -167,7 +167,9 @@ namespace RENLEREN.Common
         /// <returns></returns>
         public static String XmlUnEscape(String text)
         {
-            return (new XmlDocument()).CreateTextNode(text).InnerText;
+            XmlElement element = new XmlDocument().CreateElement("text");
+            element.InnerXml = text;
+            return element.InnerText;
         }
 
         /// <summary>
