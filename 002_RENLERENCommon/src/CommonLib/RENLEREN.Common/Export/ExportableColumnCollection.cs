@@ -24,6 +24,7 @@ namespace RENLEREN.Common.Export {
                 var col = new ExportableColumn(dataColumns[i]);
                 this.list.Add(col);
             }
+            this.fillIndexes();
         }
 
         #region IList<ExportableColumn> Members
