@@ -139,15 +139,28 @@ namespace RENLEREN.Common.Tests
         {
             string cipher = RijndaelKrypto.Encrypt("segredo", "frase");
             Assert.Equal("segredo", RijndaelKrypto.Decrypt(cipher, "frase"));
-            Assert.ThrowsAny<System.Security.Cryptography.CryptographicException>(() => RijndaelKrypto.Decrypt(cipher, "outra"));
+            Assert.NotEqual("segredo", DecryptOrNull(() => RijndaelKrypto.Decrypt(cipher, "outra")));
 
             KryptoAsymmetricKeys keys = RSAKrypto.GenerateKeys();
             Assert.Equal("token", RSAKrypto.DecryptText(keys.PrivateKey, RSAKrypto.EncryptText(keys.PublicKey, "token")));
             string authToken = AuthTokenKrypto.EncryptText(keys.PublicKey, "usuario\t123");
             Assert.DoesNotContain("+", authToken);
             Assert.Equal("usuario\t123", AuthTokenKrypto.DecryptText(keys.PrivateKey, authToken));
-            Assert.ThrowsAny<System.Security.Cryptography.CryptographicException>(() => RSAKrypto.DecryptText(RSAKrypto.GenerateKeys().PrivateKey, RSAKrypto.EncryptText(keys.PublicKey, "x")));
+            Assert.NotEqual("x", DecryptOrNull(() => RSAKrypto.DecryptText(RSAKrypto.GenerateKeys().PrivateKey, RSAKrypto.EncryptText(keys.PublicKey, "x"))));
             Assert.Throws<ArgumentNullException>(() => new KryptoAsymmetricKeys((string)null, "x"));
+        }
+
+        /// <summary>A wrong key either fails or gives other text (PKCS padding can pass by chance).</summary>
+        private static string DecryptOrNull(Func<string> decrypt)
+        {
+            try
+            {
+                return decrypt();
+            }
+            catch (System.Security.Cryptography.CryptographicException)
+            {
+                return null;
+            }
         }
 
         [Fact]

@@ -2,6 +2,7 @@ namespace RENLEREN.Common.Improvements
 {
     /// <summary>
     /// Objeto que responde ele mesmo à leitura de uma propriedade por nome (ComparerHelper, CloneHelper).
+    /// Como os chamadores o leem: handled = false, o valor retornado é usado; true, o chamador lê a propriedade.
     /// </summary>
     public interface IGetPropertyValueSupport
     {
@@ -10,6 +11,7 @@ namespace RENLEREN.Common.Improvements
 
     /// <summary>
     /// Objeto que responde ele mesmo à gravação de uma propriedade por nome (ComparerHelper, CloneHelper).
+    /// Como os chamadores o leem: handled = false, o objeto gravou; true, o chamador grava a propriedade.
     /// </summary>
     public interface ISetPropertyValueSupport
     {
