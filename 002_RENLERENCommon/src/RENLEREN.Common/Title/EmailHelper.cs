@@ -87,6 +87,7 @@ namespace RENLEREN.Common
 
             // Criando o Conteudo da mensagem com o template preenchido
             AlternateView av = AlternateView.CreateAlternateViewFromString(templateHTML, null, "text/html");
+            av.LinkedResources.Add(logoToBeSent);
 
             // Atribuindo a Mensagem ao Email de retorno
             Email.AlternateViews.Add(av);

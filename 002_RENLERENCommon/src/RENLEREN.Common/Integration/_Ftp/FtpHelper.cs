@@ -438,7 +438,7 @@ namespace RENLEREN.Common
 
             try
             {
-                var ftpAddress = FtpHelper.FtpPathCombine(this.Address, directoryPath);
+                var ftpAddress = this.CreateFtpUrl(directoryPath);
 
                 if (!ftpAddress.StartsWith("ftp://", StringComparison.InvariantCultureIgnoreCase))
                 {
