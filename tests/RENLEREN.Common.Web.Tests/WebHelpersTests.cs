@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Web;
+using System.Web.Hosting;
+using RENLEREN.Common.WebHelpers;
+using RENLEREN.Tests;
+using Xunit;
+
+namespace RENLEREN.Common.Web.Tests
+{
+    /// <summary>
+    /// Requests to the example site (examples/web) through ASP.NET's own hosting (ApplicationHost), as XSP does inside.
+    /// </summary>
+    public class WebHelpersTests : IClassFixture<WebHelpersTests.Site>
+    {
+        public class Site
+        {
+            public readonly string Root = TestPostgres.NewTempDirectory();
+            public readonly PageHost Host;
+
+            public Site()
+            {
+                string example = TestPostgres.RepositoryFile("examples/web");
+                foreach (string file in Directory.GetFiles(example))
+                    File.Copy(file, Path.Combine(Root, Path.GetFileName(file)));
+                Directory.CreateDirectory(Path.Combine(Root, "bin"));
+                foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory).Where(f => f.EndsWith(".dll") || f.EndsWith(".exe")))
+                    File.Copy(file, Path.Combine(Root, "bin", Path.GetFileName(file)));
+                Host = (PageHost)ApplicationHost.CreateApplicationHost(typeof(PageHost), "/", Root);
+            }
+        }
+
+        public class PageHost : MarshalByRefObject
+        {
+            public string[] Get(string page, string query, string userAgent)
+            {
+                var output = new StringWriter();
+                var request = new Request(page, query, output, userAgent);
+                HttpRuntime.ProcessRequest(request);
+                return new[] { request.Status.ToString(), request.Location, output.ToString() };
+            }
+
+            private class Request : SimpleWorkerRequest
+            {
+                private readonly string _userAgent;
+                public int Status;
+                public string Location;
+
+                public Request(string page, string query, TextWriter output, string userAgent) : base(page, query, output)
+                {
+                    _userAgent = userAgent;
+                }
+
+                public override string GetKnownRequestHeader(int index)
+                {
+                    return index == HeaderUserAgent ? _userAgent : base.GetKnownRequestHeader(index);
+                }
+
+                public override void SendStatus(int statusCode, string statusDescription)
+                {
+                    Status = statusCode;
+                }
+
+                public override void SendKnownResponseHeader(int index, string value)
+                {
+                    if (index == HeaderLocation)
+                        Location = value;
+                }
+            }
+        }
+
+        private readonly Site _site;
+
+        public WebHelpersTests(Site site)
+        {
+            _site = site;
+        }
+
+        private Dictionary<string, string> Results(string userAgent, out string html)
+        {
+            html = _site.Host.Get("Default.aspx", "", userAgent)[2];
+            string results = Regex.Match(html, "<pre id=\"results\">(.*?)</pre>", RegexOptions.Singleline).Groups[1].Value;
+            return results.Split('\n').Where(l => l.Contains("=")).ToDictionary(l => HttpUtility.HtmlDecode(l).Split('=')[0], l => HttpUtility.HtmlDecode(l).Substring(l.IndexOf('=') + 1).Replace("&#39;", "'"));
+        }
+
+        [Fact]
+        public void Page_HeadAndFootReferences_AreRenderedOnce()
+        {
+            string html;
+            var results = Results("Mozilla/5.0 (X11; Linux x86_64) Firefox/120.0", out html);
+
+            Assert.Equal(1, Regex.Matches(html, "href=\"css/site.css\\?v=").Count);
+            Assert.Contains("id=\"site-css\"", html);
+            Assert.Contains("<script type=\"text/javascript\" src=\"js/site.js\"></script>", html);
+            Assert.Contains("js/footer.js", html);
+            Assert.Contains("css/footer.css", html);
+            Assert.Equal("True", results["css-referenced"]);
+            Assert.Equal("True", results["script-manager"]);
+        }
+
+        [Fact]
+        public void Page_QueuedScriptsAreRendered_AndMergedHandlersKeepBoth()
+        {
+            string html;
+            var results = Results("Mozilla/5.0", out html);
+
+            Assert.Contains("window.renlerenStartup = 1;", html);
+            Assert.Contains("window.renlerenQueue = 2;", html);
+            Assert.Contains("<script src=\"js/plugin.js\" type=\"text/javascript\"></script>", html);
+            Assert.Equal("mostrar('a',1,true,null);", results["function-call"]);
+            Assert.Equal("function(s, a){novo(); antigo(); }", results["event-merge"]);
+            Assert.Equal("function(sender, args){novo();antigo(sender, args);}", JavaScript.JavaScriptEventMerge("antigo", "novo();"));
+        }
+
+        [Fact]
+        public void Redirect_GoesWhereTheCodeSays()
+        {
+            string[] plain = _site.Host.Get("Redirect.aspx", "destino=Lista.aspx", "Mozilla/5.0");
+            string[] withReturn = _site.Host.Get("Redirect.aspx", "destino=Login.aspx&retorno=1&ReturnUrl=/Pedidos.aspx", "Mozilla/5.0");
+
+            Assert.Equal("302", plain[0]);
+            Assert.Equal("/Lista.aspx", plain[1]);
+            Assert.Equal("/Login.aspx?ReturnUrl=%2fPedidos.aspx", withReturn[1].Replace("%2F", "%2f"));
+        }
+
+        [Fact]
+        public void ClientAndDevice_FromTheRequest()
+        {
+            string html;
+            Assert.Equal("Mobile", Results("Mozilla/5.0 (iPhone; CPU iPhone OS 16_0 like Mac OS X) Mobile/15E148", out html)["device"]);
+            Assert.Equal("PC", Results("Mozilla/5.0 (Windows NT 10.0; Win64; x64) Chrome/120.0", out html)["device"]);
+            Assert.Equal("127.0.0.1", Results("Mozilla/5.0", out html)["client-ip"]);
+
+            Assert.Equal(DeviceType.TabletPC, new Device("Mozilla/4.0 (compatible; MSIE 7.0; Windows NT 6.1; Tablet PC 2.0)").GetDeviceType());
+            Assert.Equal(DeviceType.TV, new Device("Mozilla/5.0 (SMART-TV; Linux; Tizen 5.0) SamsungBrowser/2.1 TV Safari/537.36").GetDeviceType());
+            Assert.Throws<ArgumentNullException>(() => new Device(null));
+        }
+
+        [Fact]
+        public void PublishedFiles_LandUnderTheSiteAndTheirUrlsServeThem()
+        {
+            string html;
+            var results = Results("Mozilla/5.0", out html);
+
+            Assert.Equal("publicados/nota.txt", results["text-url"]);
+            Assert.Equal("publicado", File.ReadAllText(Path.Combine(_site.Root, "publicados", "nota.txt")));
+            using (var image = System.Drawing.Image.FromFile(Path.Combine(_site.Root, results["image-url"])))
+                Assert.Equal(new System.Drawing.Size(10, 10), image.Size);
+        }
+
+        [Fact]
+        public void CssBuilders_AndUriExtensions()
+        {
+            string html;
+            var results = Results("Mozilla/5.0", out html);
+
+            Assert.Equal(".destaque{color: Red;width: 100px;font-weight: bold;}", results["css-class"]);
+            Assert.StartsWith("background: #FFFFFF;background: -moz-linear-gradient(left, #FFFFFF 0%, #000000 100%);", results["gradient"]);
+            Assert.Equal(CssClassBuilder.CreateGradientBackground("#FFFFFF", "#000000"), CssClassBuilder.CreateGradientBackground(System.Drawing.Color.FromArgb(255, 255, 255), System.Drawing.Color.FromArgb(0, 0, 0)));
+            Assert.Equal("http://site/pagina.aspx?b=2", results["query"]);
+        }
+
+        [Fact]
+        public void Session_IsReachedThroughAspNetEvents()
+        {
+            string html;
+            Assert.Equal("1", Results("Mozilla/5.0", out html)["session"]);
+            Assert.Null(AspNetEvents.GetSession());
+        }
+    }
+}
