@@ -205,8 +205,10 @@ namespace RENLEREN.Common.Tests
             Assert.False(Ambiente.IsAspNetApp);
             Assert.True(Directory.Exists(Ambiente.CommonAppDataDirectory));
             Assert.NotNull(Ambiente.GetIPAddress());
-            // WMI (System.Management) is Windows-only: on Mono the query itself fails.
+            // Windows APIs: WMI (System.Management) and user32.dll are not on Mono, so the calls fail where they reach them.
             Assert.ThrowsAny<Exception>(() => Ambiente.GetMachineInfo());
+            Assert.ThrowsAny<Exception>(() => ManagementObjectHelper.GetObject(Enums.Win32Object.Win32_OperatingSystem));
+            Assert.Throws<DllNotFoundException>(() => User32Helper.GetActiveWindowTitle());
         }
 
         [Fact]
