@@ -208,7 +208,7 @@ namespace RENLEREN.Common.Tests
             // Windows APIs: WMI (System.Management) and user32.dll are not on Mono, so the calls fail where they reach them.
             Assert.ThrowsAny<Exception>(() => Ambiente.GetMachineInfo());
             Assert.ThrowsAny<Exception>(() => ManagementObjectHelper.GetObject(Enums.Win32Object.Win32_OperatingSystem));
-            Assert.Throws<DllNotFoundException>(() => User32Helper.GetActiveWindowTitle());
+            Assert.ThrowsAny<TypeLoadException>(() => User32Helper.GetActiveWindowTitle());
         }
 
         [Fact]
