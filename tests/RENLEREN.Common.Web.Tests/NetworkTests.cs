@@ -137,6 +137,30 @@ namespace RENLEREN.Common.Tests
             Assert.False(Email.AddressIsValid("sem arroba"));
         }
 
+        [Fact]
+        public void Email_SendsOverStartTlsToEachRecipient()
+        {
+            int port = FreePort();
+            string maildir = Path.Combine(_dir, "maildir-tls");
+            string cert = Path.Combine(_dir, "smtp.pem"), key = Path.Combine(_dir, "smtp.key");
+            Process.Start(new ProcessStartInfo("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout \"" + key + "\" -out \"" + cert + "\" -days 2 -subj /CN=127.0.0.1") { UseShellExecute = false, RedirectStandardError = true }).WaitForExit();
+            StartServer(port, string.Format("\"{0}\" {1} \"{2}\" \"{3}\" \"{4}\"", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tls_smtp.py"), port, maildir, cert, key));
+            ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => true;
+            try
+            {
+                new Email("Sistema", "sistema@renleren.example", "Clientes", "a@renleren.example; b@renleren.example", "Aviso", "<b>Olá</b>", "renleren", "segredo", "127.0.0.1", port).Enviar(true);
+            }
+            finally
+            {
+                ServicePointManager.ServerCertificateValidationCallback = null;
+            }
+
+            var received = new MimeKitLess(ReceivedMessage(maildir));
+            Assert.Contains("a@renleren.example", received.Text);
+            Assert.Contains("b@renleren.example", received.Text);
+            Assert.Contains("<b>Olá</b>", received.DecodedText);
+        }
+
         /// <summary>The raw message and its base64 or quoted-printable bodies decoded, enough to look for text.</summary>
         private class MimeKitLess
         {
