@@ -45,6 +45,14 @@ namespace RENLEREN.Common.Tests
             var connError = Assert.Throws<DbConnectionException>(() => DataProvider.OpenConnection(wrong));
             Assert.Equal("renleren", connError.DataBaseName);
             Assert.Equal("Npgsql", connError.Provider);
+
+            Assert.StartsWith("Ocorreu um erro ao acessar o banco de dados do Cliente:", ErrorList.DetectExceptionAndGetMessage(sqlError, Enums.ErrorTypes.GenericError));
+            Assert.StartsWith("Ocorreu um erro ao acessar o banco de dados \"renleren\":", ErrorList.DetectExceptionAndGetMessage(connError, Enums.ErrorTypes.GenericError));
+            wrong.Name = "wecdb";
+            Assert.StartsWith("Ocorreu um erro ao acessar o banco de dados do RENLEREN:", ErrorList.DetectExceptionAndGetMessage(new DbConnectionException(wrong, connError), Enums.ErrorTypes.GenericError));
+            wrong.Name = null;
+            Assert.StartsWith("Ocorreu um erro ao acessar o banco de dados:", ErrorList.DetectExceptionAndGetMessage(new DbConnectionException(wrong, connError), Enums.ErrorTypes.GenericError));
+            Assert.StartsWith("Ocorreu um erro não identificado:", ErrorList.DetectExceptionAndGetMessage(new Exception("x"), Enums.ErrorTypes.GenericError));
         }
     }
 }

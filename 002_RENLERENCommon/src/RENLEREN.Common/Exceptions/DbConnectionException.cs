@@ -23,7 +23,7 @@ namespace RENLEREN.Common.Exceptions
         /// <summary>
         /// Informa se é válido (true) o uso do código de conexão específicado.
         /// </summary>
-        public bool ConnectionNameSpecified { get { return string.IsNullOrWhiteSpace(ConnectionName); } }
+        public bool ConnectionNameSpecified { get { return !string.IsNullOrWhiteSpace(ConnectionName); } }
 
         /// <summary>
         /// O nome do banco de dados, de acordo com a string de conexão.

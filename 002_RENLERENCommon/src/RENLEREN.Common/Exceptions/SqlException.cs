@@ -24,7 +24,7 @@ namespace RENLEREN.Common.Exceptions
         /// <summary>
         /// Se a string de conexão faz uso de nome predefinido.
         /// </summary>
-        public bool ConnectionNameSpecified { get { return string.IsNullOrWhiteSpace(ConnectionName); } }
+        public bool ConnectionNameSpecified { get { return !string.IsNullOrWhiteSpace(ConnectionName); } }
 
         private static string ProcessSqlError(string exception)
         {
