@@ -19,7 +19,7 @@ namespace RENLEREN.Common.Web.Tests
         public class Site
         {
             public readonly string Root = TestPostgres.NewTempDirectory();
-            public readonly PageHost Host;
+            public readonly XspStandIn.SiteHost Host;
 
             public Site()
             {
@@ -29,47 +29,16 @@ namespace RENLEREN.Common.Web.Tests
                 Directory.CreateDirectory(Path.Combine(Root, "bin"));
                 foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory).Where(f => f.EndsWith(".dll") || f.EndsWith(".exe")))
                     File.Copy(file, Path.Combine(Root, "bin", Path.GetFileName(file)));
-                Host = (PageHost)ApplicationHost.CreateApplicationHost(typeof(PageHost), "/", Root);
+                Host = (XspStandIn.SiteHost)ApplicationHost.CreateApplicationHost(typeof(XspStandIn.SiteHost), "/", Root);
             }
         }
 
-        public class PageHost : MarshalByRefObject
+        /// <summary>GET of a page of the site through the host that serves the example (stubs/XspStandIn): status, Location, body.</summary>
+        private string[] Get(string page, string query, string userAgent)
         {
-            public string[] Get(string page, string query, string userAgent)
-            {
-                var output = new StringWriter();
-                var request = new Request(page, query, output, userAgent);
-                HttpRuntime.ProcessRequest(request);
-                return new[] { request.Status.ToString(), request.Location, output.ToString() };
-            }
-
-            private class Request : SimpleWorkerRequest
-            {
-                private readonly string _userAgent;
-                public int Status;
-                public string Location;
-
-                public Request(string page, string query, TextWriter output, string userAgent) : base(page, query, output)
-                {
-                    _userAgent = userAgent;
-                }
-
-                public override string GetKnownRequestHeader(int index)
-                {
-                    return index == HeaderUserAgent ? _userAgent : base.GetKnownRequestHeader(index);
-                }
-
-                public override void SendStatus(int statusCode, string statusDescription)
-                {
-                    Status = statusCode;
-                }
-
-                public override void SendKnownResponseHeader(int index, string value)
-                {
-                    if (index == HeaderLocation)
-                        Location = value;
-                }
-            }
+            XspStandIn.SiteHost.Answer answer = _site.Host.Process("GET", "/" + page, query, new[] { "User-Agent", userAgent }, new byte[0], "127.0.0.1");
+            int location = Array.IndexOf(answer.Headers, "Location");
+            return new[] { answer.Status.ToString(), location >= 0 ? answer.Headers[location + 1] : null, System.Text.Encoding.UTF8.GetString(answer.Body) };
         }
 
         private readonly Site _site;
@@ -81,7 +50,7 @@ namespace RENLEREN.Common.Web.Tests
 
         private Dictionary<string, string> Results(string userAgent, out string html)
         {
-            html = _site.Host.Get("Default.aspx", "", userAgent)[2];
+            html = Get("Default.aspx", "", userAgent)[2];
             string results = Regex.Match(html, "<pre id=\"results\">(.*?)</pre>", RegexOptions.Singleline).Groups[1].Value;
             return results.Split('\n').Where(l => l.Contains("=")).ToDictionary(l => HttpUtility.HtmlDecode(l).Split('=')[0], l => HttpUtility.HtmlDecode(l).Substring(l.IndexOf('=') + 1).Replace("&#39;", "'"));
         }
@@ -118,8 +87,8 @@ namespace RENLEREN.Common.Web.Tests
         [Fact]
         public void Redirect_GoesWhereTheCodeSays()
         {
-            string[] plain = _site.Host.Get("Redirect.aspx", "destino=Lista.aspx", "Mozilla/5.0");
-            string[] withReturn = _site.Host.Get("Redirect.aspx", "destino=Login.aspx&retorno=1&ReturnUrl=/Pedidos.aspx", "Mozilla/5.0");
+            string[] plain = Get("Redirect.aspx", "destino=Lista.aspx", "Mozilla/5.0");
+            string[] withReturn = Get("Redirect.aspx", "destino=Login.aspx&retorno=1&ReturnUrl=/Pedidos.aspx", "Mozilla/5.0");
 
             Assert.Equal("302", plain[0]);
             Assert.Equal("/Lista.aspx", plain[1]);
