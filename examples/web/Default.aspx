@@ -30,7 +30,7 @@
         Add("device", new Device(Request.UserAgent ?? "").GetDeviceType());
 
         // 5. Published files
-        Add("text-url", FilePublisher.PublishTextFile("publicado", System.Text.Encoding.UTF8, "publicados", "nota.txt", overwriteFile: true));
+        Add("text-url", FilePublisher.PublishTextFile("publicado", System.Text.Encoding.UTF8, "publicados", "nota.txt", returnAbsoluteUrl: true, overwriteFile: true));
         Add("image-url", FilePublisher.PublishImage(new System.Drawing.Bitmap(40, 20), "publicados", "miniatura.png", 10, 10, overwriteFile: true));
 
         // 6. CSS builders

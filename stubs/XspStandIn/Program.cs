@@ -62,7 +62,7 @@ namespace XspStandIn
             }
             string[] headers = request.Headers.AllKeys.SelectMany(k => new[] { k, request.Headers[k] }).ToArray();
             SiteHost.Answer answer = host.Process(request.HttpMethod, request.Url.AbsolutePath, request.Url.Query.TrimStart('?'), headers, body,
-                request.RemoteEndPoint.Address.ToString());
+                request.RemoteEndPoint.Address.ToString(), request.Url.Host, request.LocalEndPoint.Port);
 
             HttpListenerResponse response = context.Response;
             response.StatusCode = answer.Status;
@@ -88,9 +88,9 @@ namespace XspStandIn
             public byte[] Body = new byte[0];
         }
 
-        public Answer Process(string verb, string path, string query, string[] headers, byte[] body, string remoteAddress)
+        public Answer Process(string verb, string path, string query, string[] headers, byte[] body, string remoteAddress, string serverName, int port)
         {
-            var request = new WorkerRequest(verb, path, query, headers, body, remoteAddress);
+            var request = new WorkerRequest(verb, path, query, headers, body, remoteAddress, serverName, port);
             HttpRuntime.ProcessRequest(request);
             request.Done.WaitOne();
             return new Answer { Status = request.Status, Headers = request.ResponseHeaders.ToArray(), Body = request.Output.ToArray() };
@@ -103,7 +103,8 @@ namespace XspStandIn
 
         private class WorkerRequest : SimpleWorkerRequest
         {
-            private readonly string _verb, _path, _remoteAddress;
+            private readonly string _verb, _path, _remoteAddress, _serverName;
+            private readonly int _port;
             private readonly Dictionary<string, string> _headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             private readonly byte[] _body;
             public readonly System.Threading.ManualResetEvent Done = new System.Threading.ManualResetEvent(false);
@@ -111,13 +112,15 @@ namespace XspStandIn
             public readonly List<string> ResponseHeaders = new List<string>();
             public int Status = 200;
 
-            public WorkerRequest(string verb, string path, string query, string[] headers, byte[] body, string remoteAddress)
+            public WorkerRequest(string verb, string path, string query, string[] headers, byte[] body, string remoteAddress, string serverName, int port)
                 : base(path.TrimStart('/'), query, TextWriter.Null)
             {
                 _verb = verb;
                 _path = path;
                 _body = body;
                 _remoteAddress = remoteAddress;
+                _serverName = serverName;
+                _port = port;
                 for (int i = 0; i < headers.Length; i += 2)
                     _headers[headers[i]] = headers[i + 1];
             }
@@ -128,6 +131,8 @@ namespace XspStandIn
             public override string GetPathInfo() { return string.Empty; }
             public override string GetFilePathTranslated() { return Path.Combine(GetAppPathTranslated(), _path.TrimStart('/')); }
             public override string GetRemoteAddress() { return _remoteAddress; }
+            public override string GetServerName() { return _serverName; }
+            public override int GetLocalPort() { return _port; }
             public override byte[] GetPreloadedEntityBody() { return _body; }
             public override bool IsEntireEntityBodyIsPreloaded() { return true; }
 

@@ -171,6 +171,15 @@ namespace RENLEREN.Common.Tests
         }
 
         [Fact]
+        public void SchemaInformation_MapsIntegerArrays()
+        {
+            TestPostgres.Psql(TestPostgres.Database, "CREATE TABLE " + _schema + ".lista (curtos int2[], inteiros int4[], longos int8[])");
+            var columns = new RENLEREN.Common.BLL.DbInfo(ConnectionContext.GetDefaultConnection()).GetColumns(_schema, "lista");
+
+            Assert.Equal(new[] { typeof(short[]), typeof(int[]), typeof(long[]) }, columns.Select(c => c.Type).ToArray());
+        }
+
+        [Fact]
         public void BllDataProvider_ReadsThroughTheDal()
         {
             TestPostgres.Psql(TestPostgres.Database, "INSERT INTO " + _schema + ".produto (id, nome, preco) VALUES (7, 'sete', 7)");

@@ -91,5 +91,21 @@ namespace RENLEREN.Common.Tests
             Assert.Equal("#FFFF00", doc.SelectSingleNode("//ss:Style[@ss:ID='" + yellowStyle + "']/ss:Interior", ns).Attributes["ss:Color"].Value);
             Assert.Equal("Vendas_ 2024_25", ((XmlElement)doc.SelectSingleNode("//ss:Worksheet", ns)).GetAttribute("ss:Name"));
         }
+
+        [Fact]
+        public void ExcelXml_HeaderRowTakesTheColumnCaptionsOfTheDataTable()
+        {
+            var table = Vendas();
+            table.Columns["valor"].Caption = "Valor (R$)";
+            var writer = new ExcelXMLWriter { OutputFileName = Path.Combine(_dir, "cabecalho.xml"), Columns = new ExportableColumnCollection(table.Columns) };
+
+            writer.ExportDataTable(table);
+
+            var doc = new XmlDocument();
+            doc.Load(writer.OutputFileName);
+            var ns = new XmlNamespaceManager(doc.NameTable);
+            ns.AddNamespace("ss", "urn:schemas-microsoft-com:office:spreadsheet");
+            Assert.Equal("produto|Valor (R$)|data|interno", string.Join("|", doc.SelectNodes("//ss:Row[1]/ss:Cell/ss:Data", ns).Cast<XmlNode>().Select(d => d.InnerText)));
+        }
     }
 }

@@ -187,5 +187,16 @@ namespace RENLEREN.Common.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => AuthenticationToken.FromDelimitedString("v\tana"));
             Assert.Equal(SecurityCommonsInfo.AssemblyVersion.ToString(), new AuthenticationToken().Version);
         }
+
+        [Fact]
+        public void AuthenticationToken_RoundTripsAsXml_AndAFractionalExpirationAsText()
+        {
+            var token = new AuthenticationToken { UserName = "ana", SessionID = "s1", CreationTime = new DateTime(2024, 5, 6, 7, 8, 9), Expiration = TimeSpan.FromSeconds(90.5) };
+
+            AuthenticationToken back = AuthenticationToken.FromXmlString(token.ToXmlString());
+            Assert.Equal(new object[] { "ana", "s1", token.CreationTime, TimeSpan.FromSeconds(90) }, new object[] { back.UserName, back.SessionID, back.CreationTime, back.Expiration });
+            Assert.Null(AuthenticationToken.FromXmlString(new AuthenticationToken { UserName = "bia" }.ToXmlString()).Expiration);
+            Assert.Equal(TimeSpan.FromSeconds(90), AuthenticationToken.FromDelimitedString(token.ToDelimitedString()).Expiration);
+        }
     }
 }

@@ -151,6 +151,33 @@ namespace RENLEREN.Common.Tests
         }
 
         [Fact]
+        public void DateFormats_TakeEveryMonthAndIsoDates()
+        {
+            Assert.True("15/10/2023".IsValidDateFormatBR());
+            Assert.True("2024-05-15".IsIsoDateFormat());
+            Assert.False("2023-02-29".IsIsoDateFormat());
+        }
+
+        [Fact]
+        public void ComparerHelper_DictionariesWithMoreKeysDiffer()
+        {
+            var a = new Dictionary<string, int> { { "p1", 1 } };
+            var b = new Dictionary<string, int> { { "p1", 1 }, { "p2", 2 } };
+
+            Assert.False(ComparerHelper.Equals(a, b));
+            Assert.True(ComparerHelper.Equals(a, new Dictionary<string, int> { { "p1", 1 } }));
+        }
+
+        [Fact]
+        public void CompileDate_IsWhenTheAssemblyWasBuilt()
+        {
+            var assembly = typeof(AssemblyInformation).Assembly;
+            DateTime written = File.GetLastWriteTime(assembly.Location);
+
+            Assert.InRange(new AssemblyInformation(assembly).CompileDate, written.AddDays(-1), written.AddDays(1));
+        }
+
+        [Fact]
         public void Criteria_BuildsPrintsAndRoundTripsAsXml()
         {
             var criteria = new CriteriaObject { Remarks = "teste" };
@@ -228,17 +255,21 @@ namespace RENLEREN.Common.Tests
         }
 
         [Fact]
-        public void OldScriptFactory_WritesTheScriptBesideTheInput()
+        public void OldScriptFactory_ScriptRunsTwiceOnAFreshDatabase()
         {
             string dir = TestPostgres.NewTempDirectory();
-            File.WriteAllText(Path.Combine(dir, "a.sql"), "CREATE TABLE t (id int);\nALTER TABLE t ADD COLUMN nome text;\n");
+            File.WriteAllText(Path.Combine(dir, "002_pedido.sql"), "CREATE TABLE pedido (id int);\nCREATE UNIQUE INDEX ix_pedido_id ON public.pedido (id);\n");
+            File.WriteAllText(Path.Combine(dir, "001_cliente.sql"), "CREATE TABLE public.cliente (id int, nome text);\n" +
+                "ALTER TABLE public.cliente ADD COLUMN email text;\nCREATE INDEX ix_cliente_nome ON cliente (nome);\n");
+            string database = TestPostgres.NewDatabase("oldscript");
+            TestPostgres.Psql(database, file: TestPostgres.RepositoryFile("002_RENLERENCommon/sql/fnc_objectoexiste.sql"));
 
             FileInfo script = new DBUpgrade.ScriptFactory().CreateFromDirectory(dir);
-            string text = File.ReadAllText(script.FullName);
+            TestPostgres.Psql(database, file: script.FullName);
+            TestPostgres.Psql(database, file: script.FullName);
 
-            Assert.Equal(dir, script.DirectoryName);
-            Assert.Contains("fnc_objectoexiste", text);
-            Assert.Contains("CREATE TABLE t (id int)", text);
+            Assert.Equal("email", TestPostgres.Psql(database, "SELECT column_name FROM information_schema.columns WHERE table_name = 'cliente' AND column_name = 'email'"));
+            Assert.Equal("ix_cliente_nome|ix_pedido_id", TestPostgres.Psql(database, "SELECT string_agg(indexname, '|' ORDER BY indexname) FROM pg_indexes WHERE schemaname = 'public'"));
         }
     }
 }

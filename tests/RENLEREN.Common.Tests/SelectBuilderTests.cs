@@ -43,5 +43,14 @@ namespace RENLEREN.Common.Tests
             args.Append("varchar", "a");
             Assert.Equal("1, 'a'", args.ToString());
         }
+
+        [Fact]
+        public void Insert_WritesTheClockTimestampFunction()
+        {
+            var insert = new Insert("public", "registro");
+            insert.Colunas.AddWithValue("criado", DbType.DateTime, Types.DataBase.FunctionValues.ClockTimestamp);
+
+            Assert.Equal("INSERT INTO public.registro (criado) VALUES (CLOCK_TIMESTAMP())", insert.ToString());
+        }
     }
 }

@@ -31,6 +31,21 @@ namespace RENLEREN.Common.Tests
             }
         }
 
+        public class Conta : BaseTypes
+        {
+            [DbColumn(ColumnName = "limite", DbType = DbType.Decimal)]
+            public decimal? Limite { get; set; }
+        }
+
+        [Fact]
+        public void SetValue_NullFromTheDatabaseIntoANullableProperty()
+        {
+            var conta = new Conta { Limite = 5m };
+            conta.SetValue("limite", DBNull.Value);
+
+            Assert.Null(conta.Limite);
+        }
+
         [Fact]
         public void ChangeTracking_AndPendingChangeRules()
         {
@@ -105,6 +120,13 @@ namespace RENLEREN.Common.Tests
             var other = new PrimaryKey(new Cliente { Id = 42 });
             Assert.Single(other.Members);
             Assert.Equal(other, key);
+        }
+
+        [Fact]
+        public void PrimaryKey_ComparesAndPrintsBeforeItsMembersAreRead()
+        {
+            Assert.Equal("id = 1", new PrimaryKey(new Cliente { Id = 1 }).ToString());
+            Assert.NotEqual(new PrimaryKey(new Cliente { Id = 1 }), new PrimaryKey(new Cliente { Id = 2 }));
         }
     }
 }

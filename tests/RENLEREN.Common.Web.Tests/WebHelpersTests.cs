@@ -36,7 +36,7 @@ namespace RENLEREN.Common.Web.Tests
         /// <summary>GET of a page of the site through the host that serves the example (stubs/XspStandIn): status, Location, body.</summary>
         private string[] Get(string page, string query, string userAgent)
         {
-            XspStandIn.SiteHost.Answer answer = _site.Host.Process("GET", "/" + page, query, new[] { "User-Agent", userAgent }, new byte[0], "127.0.0.1");
+            XspStandIn.SiteHost.Answer answer = _site.Host.Process("GET", "/" + page, query, new[] { "User-Agent", userAgent }, new byte[0], "127.0.0.1", "127.0.0.1", 8091);
             int location = Array.IndexOf(answer.Headers, "Location");
             return new[] { answer.Status.ToString(), location >= 0 ? answer.Headers[location + 1] : null, System.Text.Encoding.UTF8.GetString(answer.Body) };
         }
@@ -85,6 +85,12 @@ namespace RENLEREN.Common.Web.Tests
         }
 
         [Fact]
+        public void FunctionCall_WritesADateWithJavaScriptsMonthFromZero()
+        {
+            Assert.Equal("abrir(new Date(2025, 3, 15));", new JavaScript().CreateFunctionCall("abrir", new DateTime(2025, 4, 15)));
+        }
+
+        [Fact]
         public void Redirect_GoesWhereTheCodeSays()
         {
             string[] plain = Get("Redirect.aspx", "destino=Lista.aspx", "Mozilla/5.0");
@@ -114,7 +120,7 @@ namespace RENLEREN.Common.Web.Tests
             string html;
             var results = Results("Mozilla/5.0", out html);
 
-            Assert.Equal("publicados/nota.txt", results["text-url"]);
+            Assert.Equal("http://127.0.0.1:8091/publicados/nota.txt", results["text-url"]);
             Assert.Equal("publicado", File.ReadAllText(Path.Combine(_site.Root, "publicados", "nota.txt")));
             using (var image = System.Drawing.Image.FromFile(Path.Combine(_site.Root, results["image-url"])))
                 Assert.Equal(new System.Drawing.Size(10, 10), image.Size);

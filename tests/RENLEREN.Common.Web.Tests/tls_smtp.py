@@ -17,7 +17,7 @@ context.load_cert_chain(cert, key)
 
 
 def authenticate(server, session, envelope, mechanism, auth_data):
-    return AuthResult(success=(auth_data.login, auth_data.password) == (b"renleren", b"segredo"))
+    return AuthResult(success=(auth_data.login, auth_data.password) == (b"renleren", b"segredo"), handled=False)
 
 
 Controller(Mailbox(maildir), hostname="127.0.0.1", port=port, tls_context=context, authenticator=authenticate).start()

@@ -377,10 +377,10 @@ namespace RENLEREN.Common.DAL
                 case "uuid":
                     return typeof(Guid);
 
-                case "_int4":
+                case "_int2":
                     return typeof(Int16[]);
 
-                case "_int6":
+                case "_int4":
                     return typeof(Int32[]);
 
                 case "_int8":

@@ -94,6 +94,12 @@ namespace RENLEREN.Common.Helpers
                 IDictionary dictionaryA = (IDictionary)objA;
                 IDictionary dictionaryB = (IDictionary)objB;
 
+                if (dictionaryA.Count != dictionaryB.Count)
+                {
+                    WriteDebugLine(identLevel, String.Format("Count is not equals: {0} != {1}", dictionaryA.Count, dictionaryB.Count));
+                    return ReturnFalse();
+                }
+
                 foreach (DictionaryEntry item in dictionaryA)
                 {
                     if (!PrivateEquals(dictionaryA[item.Key], dictionaryB[item.Key], identLevel + 1, options))

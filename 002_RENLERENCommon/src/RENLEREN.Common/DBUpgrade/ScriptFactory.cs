@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -20,7 +21,7 @@ namespace RENLEREN.Common.DBUpgrade {
 
             // Listar Arquivo
             StringBuilder sb = new StringBuilder();
-            foreach (var spath in Directory.GetFiles(diretoryPath)) {
+            foreach (var spath in Directory.GetFiles(diretoryPath).OrderBy(x => x, StringComparer.OrdinalIgnoreCase)) {
                 if (Regex.IsMatch(spath, @"\.(sql|psql)$")) {
                     var scriptText = FileHelper.ReadTextFile(spath, Encoding.Default).Conteudo;
                     var cleanScriptText = CleanScript(scriptText, false);
@@ -52,7 +53,7 @@ namespace RENLEREN.Common.DBUpgrade {
         
         Regex rgAddColumn = new Regex(@"^ALTER\s+TABLE\s+((?<schema>[\w\d_]+)\.)?(?<tabela>[\w\d_]+)\s+ADD\s+(COLUMN\s+)?(?<coluna>[\w\d_]+)\b", RegexOptions.Singleline | RegexOptions.IgnoreCase);
         Regex rgDropColumn = new Regex(@"^ALTER\s+TABLE\s+((?<schema>[\w\d_]+)\.)?(?<tabela>[\w\d_]+)\s+DROP\s+COLUMN\s+(?<coluna>[\w\d_]+)\b", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-        Regex rgCreateIndex = new Regex(@"CREATE\s+(UNIQUE\s+)?INDEX\s+(?<indice>[\w\d_]+)\s+ON\s+(?<tabela>[\w\d_]+)\b", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+        Regex rgCreateIndex = new Regex(@"CREATE\s+(UNIQUE\s+)?INDEX\s+(?<indice>[\w\d_]+)\s+ON\s+((?<schema>[\w\d_]+)\.)?(?<tabela>[\w\d_]+)\b", RegexOptions.Singleline | RegexOptions.IgnoreCase);
         Regex rgAddConstraint = new Regex(@"ALTER\sTABLE\s((?<schema>[\w\d_]+)\.)?(?<tabela>[\w\d_]+)\s+ADD\s+CONSTRAINT\s+(?<constraint>[\w\d_]+)\s+(?<tipoConstraint>FOREIGN\s+KEY|PRIMARY\sKEY|UNIQUE|CHECK)\b", RegexOptions.Singleline | RegexOptions.IgnoreCase);
         Regex rgRenameConstraint = new Regex(@"ALTER\sTABLE\s((?<schema>[\w\d_]+)\.)?(?<tabela>[\w\d_]+)\s+RENAME\s+CONSTRAINT\s+(?<constraint>[\w\d_]+)\s+TO\s+(?<novonome>[\w\d_]+)", RegexOptions.Singleline | RegexOptions.IgnoreCase);
         Regex rgDropConstraint = new Regex(@"\bALTER\s+TABLE\s+((?<schema>[\w\d_]+)\.)?(?<tabela>[\w\d_]+)\s+DROP\s+CONSTRAINT\s+(?<constraint>[\w\d_]+)", RegexOptions.Singleline | RegexOptions.IgnoreCase);

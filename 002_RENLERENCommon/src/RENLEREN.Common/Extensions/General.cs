@@ -19,13 +19,13 @@ namespace System
         }
 
         private static string rgExprYear = @"(?<ano>[0-9]{4})";
-        private static string rgExprMonth = @"(?<mes>1[12]|0[0-9])";
+        private static string rgExprMonth = @"(?<mes>1[012]|0[1-9])";
         private static string rgExprDay = @"(?<dia>([012][0-9]|31)(?=/(01|03|05|07|08|10|12))|([012][0-9]|30)(?=/(04|06|09|11))|([01][0-9]|2[0-8])(?=/02)|([01][0-9]|2[0-9])(?=/02/(19|2[01])([02468][048]|[13579][26])))";
 
         public static bool IsIsoDateFormat(this string str)
         {
-            var rgExprPattern = $"^{rgExprYear}-{rgExprMonth}-{rgExprDay}";
-            return Regex.IsMatch(str, rgExprPattern);
+            var match = Regex.Match(str, $"^{rgExprYear}-{rgExprMonth}-(?<dia>[0-9]{{2}})");
+            return match.Success && $"{match.Groups["dia"]}/{match.Groups["mes"]}/{match.Groups["ano"]}".IsValidDateFormatBR();
         }
 
         public static bool IsNumber(this string str)

@@ -28,6 +28,7 @@ namespace RENLEREN.Common.Export
             : this()
         {
             this.Name = dataColumn.ColumnName;
+            this.Caption = dataColumn.Caption;
             Type columnType = dataColumn.DataType;
 
             if (columnType == typeof(Int16) || columnType == typeof(Int32) || columnType == typeof(Int64)

@@ -72,7 +72,7 @@ namespace RENLEREN.Common.Types
         {
             get
             {
-                return _members == null ? 0 : _members.Count;
+                return Members.Count;
             }
         }
 

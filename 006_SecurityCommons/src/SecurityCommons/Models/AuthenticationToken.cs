@@ -20,13 +20,19 @@ namespace RENLEREN.SecurityCommons
         [XmlElement("ssid")]
         public String SessionID { get; set; }
 
-        [XmlArray("exp")]
-        [XmlArrayItem("exp")]
+        [XmlIgnore]
         public TimeSpan? Expiration { get; set; }
 
-        public static AuthenticationRequest FromXmlString(String xmlContent)
+        [XmlElement("exp")]
+        public int? ExpirationSeconds
         {
-            return SerializationHelper.Deserialize<AuthenticationRequest>(xmlContent);
+            get { return this.Expiration.HasValue ? (int)this.Expiration.Value.TotalSeconds : default(int?); }
+            set { this.Expiration = value.HasValue ? TimeSpan.FromSeconds(value.Value) : default(TimeSpan?); }
+        }
+
+        public static AuthenticationToken FromXmlString(String xmlContent)
+        {
+            return SerializationHelper.Deserialize<AuthenticationToken>(xmlContent);
         }
 
         public String ToXmlString()
@@ -74,7 +80,7 @@ namespace RENLEREN.SecurityCommons
 
             if (this.Expiration.HasValue == true)
             {
-                items.Add(this.Expiration.Value.TotalSeconds.ToString());
+                items.Add(this.ExpirationSeconds.ToString());
             }
 
             return String.Join("\t", items);

@@ -80,7 +80,7 @@ namespace RENLEREN.Common.WebHelpers
                 if (p is DateTime)
                 {
                     DateTime d = (DateTime)p;
-                    scriptParams.Add(String.Format("new Date({0}, {1}, {2})", d.Year, d.Month, d.Day));
+                    scriptParams.Add(String.Format("new Date({0}, {1}, {2})", d.Year, d.Month - 1, d.Day));
                     continue;
                 }
 

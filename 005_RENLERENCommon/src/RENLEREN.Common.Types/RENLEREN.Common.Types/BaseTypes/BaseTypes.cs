@@ -231,7 +231,7 @@ namespace RENLEREN.Common.Types
                 try
                 {
                     if (prop.PropertyType.IsNullable())
-                        cnvValue = value;
+                        cnvValue = Convert.IsDBNull(value) ? null : value;
                     else
                         cnvValue = Convert.IsDBNull(value) || value == null ? null : Convert.ChangeType(value, prop.PropertyType);
                 }

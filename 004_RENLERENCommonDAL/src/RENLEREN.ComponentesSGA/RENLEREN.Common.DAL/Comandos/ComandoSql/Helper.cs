@@ -256,6 +256,9 @@ namespace RENLEREN.Common.DAL.ComandoSql
                 case FunctionValues.CurrentTimestamp:
                     valor = "CURRENT_TIMESTAMP";
                     break;
+                case FunctionValues.ClockTimestamp:
+                    valor = "CLOCK_TIMESTAMP()";
+                    break;
             }
 
             return valor;
