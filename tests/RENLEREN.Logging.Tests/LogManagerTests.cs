@@ -41,6 +41,10 @@ namespace RENLEREN.Logging.Tests
             var entries = new EventLog(logName).Entries.Cast<EventLogEntry>().ToList();
             Assert.Equal(new[] { EventLogEntryType.Error, EventLogEntryType.Information, EventLogEntryType.SuccessAudit }, entries.Select(e => e.EntryType).ToArray());
             Assert.StartsWith("Erro ao carregar" + Environment.NewLine + Environment.NewLine + "linha 1", entries[0].Message);
+
+            // An error entry handed to the writer without a stack trace is still written
+            new EventLogWriter(logName).AddEntry(new LogEntry { Type = LogEntryType.Error, Message = "sem pilha", Source = "RENLEREN Web", Details = "detalhe" });
+            Assert.Equal(4, new EventLog(logName).Entries.Count);
         }
 
         [Fact]

@@ -29,7 +29,9 @@ namespace RENLEREN.UtilApps.ScriptGenerator.Tests
                 "ALTER TABLE s.t RENAME CONSTRAINT uq_t TO uq_t2;\n" +
                 "ALTER TABLE s.t DROP CONSTRAINT ck_t;\n" +
                 "ALTER TABLE s.t DROP COLUMN c;\n" +
-                "SELECT s.fnc_recalcula(1);\n");
+                "SELECT s.fnc_recalcula(1);\n" +
+                "CREATE VIEW s.v AS SELECT s.fnc_total(id) FROM s.t;\n" +
+                "SELECT s.fnc_total(abs(id)) FROM s.t WHERE id > 0;\n");
 
             Assert.Contains("IF NOT public._tmp_fnc_objectexists('SEQUENCE', 's.seq_a', '') THEN", script);
             Assert.Contains("IF public._tmp_fnc_objectexists('SEQUENCE', 's.seq_a', '') THEN\n\tALTER SEQUENCE", script.Replace("\r", ""));
@@ -43,6 +45,8 @@ namespace RENLEREN.UtilApps.ScriptGenerator.Tests
             Assert.Contains("IF public._tmp_fnc_objectexists('CONSTRAINT', 's.t', 'ck_t') THEN\n\t\tEXECUTE 'ALTER TABLE s.t DROP CONSTRAINT ck_t';", script.Replace("\r", ""));
             Assert.Contains("\tIF public._tmp_fnc_objectexists('COLUMN', 's.t', 'c') THEN\n\t\tALTER TABLE s.t DROP COLUMN c;", script.Replace("\r", ""));
             Assert.Contains("PERFORM s.fnc_recalcula(1);", script);
+            Assert.Contains("CREATE VIEW s.v AS SELECT s.fnc_total(id) FROM s.t;", script);
+            Assert.Contains("PERFORM s.fnc_total(abs(id)) FROM s.t WHERE id > 0;", script);
             Assert.EndsWith("DROP FUNCTION public._tmp_fnc_objectexists(pctipo text, pcnometabela text, pcnomeobjeto text);", script);
         }
 
@@ -74,14 +78,14 @@ namespace RENLEREN.UtilApps.ScriptGenerator.Tests
         {
             string file = new ScriptFactory().CreateFromUnpreparedScript(
                 "CREATE SCHEMA loja;\nCREATE TABLE loja.cor (id int PRIMARY KEY, nome text);\n" +
-                "INSERT INTO loja.cor VALUES (1, 'azul; -- /* nao e comentario */');\n" +
+                "INSERT INTO loja.cor VALUES (1, 'azul; -- /* nao e comentario */\nclaro');\n" +
                 "ALTER TABLE loja.cor ADD COLUMN codigo text;\nCREATE UNIQUE INDEX uq_cor_codigo ON loja.cor (codigo);\n", Path.GetTempPath()).FullName;
             string db = TestPostgres.NewDatabase("rules");
 
             TestPostgres.Psql(db, file: file);
             TestPostgres.Psql(db, file: file);
 
-            Assert.Equal("1|azul; -- /* nao e comentario */|", TestPostgres.Psql(db, "SELECT * FROM loja.cor"));
+            Assert.Equal("1|azul; -- /* nao e comentario */\nclaro|", TestPostgres.Psql(db, "SELECT * FROM loja.cor"));
             Assert.Equal("uq_cor_codigo", TestPostgres.Psql(db, "SELECT indexname FROM pg_indexes WHERE tablename = 'cor' AND indexname LIKE 'uq%'"));
         }
     }

@@ -88,11 +88,14 @@ namespace RENLEREN.VoucherPublisher.Core.Tests
         public void FailedMove_RollsBackTheInsert()
         {
             Directory.CreateDirectory(Path.Combine(_destiny, "2411", NFe + ".pdf"));
+            File.WriteAllText(Path.Combine(_destiny, "2503"), "not a folder");
             Scan(NFe + ".pdf");
+            Scan(CTe + ".pdf");
 
             NewMoveScanFile("PDF").Start();
 
             Assert.True(File.Exists(Path.Combine(_source, NFe + ".pdf")));
+            Assert.True(File.Exists(Path.Combine(_source, CTe + ".pdf")));
             Assert.Equal("0", Rows(NFe));
             Assert.Contains("ERROR: ", File.ReadAllText(_log));
         }

@@ -34,7 +34,7 @@ namespace RENLEREN.UtilApps.ScriptGenerator
 		private Regex rgRenameConstraint = new Regex(@"ALTER\sTABLE\s((?<schema>[\w\d_]+)\.)?(?<tabela>[\w\d_]+)\s+RENAME\s+CONSTRAINT\s+(?<constraint>[\w\d_]+)\s+TO\s+(?<novonome>[\w\d_]+)", RegexOptions.Singleline | RegexOptions.IgnoreCase);
 		private Regex rgDropConstraint = new Regex(@"\bALTER\s+TABLE\s+((?<schema>[\w\d_]+)\.)?(?<tabela>[\w\d_]+)\s+DROP\s+CONSTRAINT\s+(?<constraint>[\w\d_]+)", RegexOptions.Singleline | RegexOptions.IgnoreCase);
 		private Regex rgCreateFunction = new Regex(@"\b(?<search_path>SET\s+search_path\s*=\s*(?<schema>[\w\d_]+);)?[\r\n\s\t]*CREATE\s+(OR\s+REPLACE\s+)?FUNCTION\s+((?<schema>[\w\d_]+)\.)?(?<funcao>[\w\d_]+)\b.*?LANGUAGE.*?(;|\n|$)", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-		private Regex rgSelectFunction = new Regex(@"\bSELECT\s+((?<schema>[\w\d_]+)\.)?(?<function>fnc_[\w_]+\(.*?\));?", RegexOptions.IgnoreCase);
+		private Regex rgSelectFunction = new Regex(@"^SELECT\s+((?<schema>[\w\d_]+)\.)?(?<function>fnc_[\w_]+\(.*?);?$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
 		private Regex rgTrigger = new Regex(@"\b(?<search_path>SET\s+search_path\s*=\s*(?<schema>[\w\d_]+);)?[\r\n\s\t]*CREATE\s+(OR\s+REPLACE\s+)?FUNCTION\s+((?<schema>[\w\d_]+)\.)?(?<funcao>[\w\d_]+)[\s\r\t\n]*\([\s\r\t\n]*\)[\s\r\t\n]*RETURNS[\s\r\t\n]+SETOF[\s\r\t\n]+TRIGGER\b.*?EXECUTE\s+PROCEDURE\s+.*?(;|\n|$)", RegexOptions.Singleline | RegexOptions.IgnoreCase);
 		private Regex rgStrings = new Regex(@"'.*?[^\\]?'", RegexOptions.Singleline);
 		private Regex rgPlpsqlMark = new Regex(@"[#]SCRIPT_plpgsql_\w[\w\d_]*", RegexOptions.Multiline);
@@ -570,7 +570,7 @@ namespace RENLEREN.UtilApps.ScriptGenerator
 		}
 		private string IdentCode(string scriptPart, int level)
 		{
-			return Regex.Replace(scriptPart, @"^(.)", new string('\t', level) + "$1", RegexOptions.Multiline);
+			return Regex.Replace(scriptPart, @"^(?=(?:[^']*'[^']*')*[^']*\z)(.)", new string('\t', level) + "$1", RegexOptions.Multiline);
 		}
 	}
 }

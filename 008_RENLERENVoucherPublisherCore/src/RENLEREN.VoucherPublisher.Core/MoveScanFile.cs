@@ -78,7 +78,7 @@ namespace RENLEREN.VoucherPublisher.Core
 
             try
             {
-                files = Directory.EnumerateFiles(this.SourceDirectory).Where(allowedFileExtension);
+                files = Directory.EnumerateFiles(this.SourceDirectory).Where(allowedFileExtension).ToList();
             }
             catch(Exception ex)
             {
@@ -129,13 +129,21 @@ namespace RENLEREN.VoucherPublisher.Core
                     subFolder = Path.Combine(this.DestinyDirectory, chave.AnoMes);
                     fileDestiny = Path.Combine(subFolder, Path.GetFileName(fileInfo.Name));
 
-                    if (!Directory.Exists(subFolder))
-                        Directory.CreateDirectory(subFolder);
-
-                    if (File.Exists(fileDestiny))
+                    try
                     {
-                        LogProvider.LogAtual.AddMensagem("Já existe um arquivo de mesmo nome no diretório destino. Ele será sobrescrito", TipoMensagemLog.Info);
-                        File.Delete(fileDestiny);
+                        if (!Directory.Exists(subFolder))
+                            Directory.CreateDirectory(subFolder);
+
+                        if (File.Exists(fileDestiny))
+                        {
+                            LogProvider.LogAtual.AddMensagem("Já existe um arquivo de mesmo nome no diretório destino. Ele será sobrescrito", TipoMensagemLog.Info);
+                            File.Delete(fileDestiny);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        this.addLog(ex);
+                        continue;
                     }
                     try
                     {

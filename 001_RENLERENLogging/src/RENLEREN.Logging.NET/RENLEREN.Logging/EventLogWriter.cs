@@ -55,7 +55,7 @@ namespace RENLEREN.Logging
 
             if (entry.Type == LogEntryType.Error)
             {
-                if (entry.Details == null || !entry.Details.Contains(entry.StackTrace))
+                if (entry.Details == null || !entry.Details.Contains(entry.StackTrace ?? string.Empty))
                     message = message + Environment.NewLine + Environment.NewLine + entry.StackTrace;
             }
 

@@ -46,7 +46,8 @@ namespace RENLEREN.Logging
 
         public override void AddEntry(LogEntry entry)
         {
-            _entries.Enqueue(entry);
+            lock (WriteLock)
+                _entries.Enqueue(entry);
 
             if (AutoFlush)
                 Flush();
