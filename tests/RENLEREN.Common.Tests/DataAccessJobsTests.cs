@@ -99,6 +99,10 @@ namespace RENLEREN.Common.Tests
             Assert.Equal(3m, db.ExecuteDictionaryAsync("SELECT preco FROM " + table + " WHERE id = 1").Result["preco"]);
 
             Assert.Throws<SqlException>(() => db.ExecuteNonQuery("SELEC 1"));
+            var started = new DataProvider(new ConnectionContext("Npgsql", TestPostgres.ConnectionString()) { ConnectionStartCommand = "SET application_name = 'inicio'" });
+            var name = started.ExecuteScalarAsync("SELECT current_setting('application_name')");
+            Assert.True(name.Wait(10000));
+            Assert.Equal("inicio", name.Result);
             Assert.Single(failed);
             Assert.Contains("SELECT count(*) FROM " + table, completed);
         }
@@ -150,6 +154,13 @@ namespace RENLEREN.Common.Tests
             Assert.Equal("null", Cast.ToDbValue(null, DbType.String));
             Assert.Equal("'O''Brien'", Cast.ToDbValue("O'Brien", DbType.String));
             Assert.Equal("12.50", Cast.ToDbNumeric(12.5m));
+            Assert.Equal("12.345", Cast.ToDbValue(12.345m, DbType.Decimal));
+            Assert.Equal("null", Cast.ToDbInt(new int[0]));
+            Assert.Equal("'2024-01-02T03:04:05.0000000-03:00'", Cast.ToDbValue(new DateTimeOffset(2024, 1, 2, 3, 4, 5, TimeSpan.FromHours(-3)), DbType.DateTimeOffset));
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("pt-BR");
+            try { Assert.Equal("1.5", Cast.ToDbNumeric(1.5)); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
         }
 
         [Fact]
@@ -173,10 +184,10 @@ namespace RENLEREN.Common.Tests
         [Fact]
         public void SchemaInformation_MapsIntegerArrays()
         {
-            TestPostgres.Psql(TestPostgres.Database, "CREATE TABLE " + _schema + ".lista (curtos int2[], inteiros int4[], longos int8[])");
+            TestPostgres.Psql(TestPostgres.Database, "CREATE TABLE " + _schema + ".lista (curtos int2[], inteiros int4[], longos int8[], prazo interval)");
             var columns = new RENLEREN.Common.BLL.DbInfo(ConnectionContext.GetDefaultConnection()).GetColumns(_schema, "lista");
 
-            Assert.Equal(new[] { typeof(short[]), typeof(int[]), typeof(long[]) }, columns.Select(c => c.Type).ToArray());
+            Assert.Equal(new[] { typeof(short[]), typeof(int[]), typeof(long[]), typeof(TimeSpan?) }, columns.Select(c => c.Type).ToArray());
         }
 
         [Fact]

@@ -30,6 +30,10 @@ namespace RENLEREN.Common.Tests
             Assert.Equal("bia", rows.Rows[0]["nome"]);
             Assert.Equal(70m, rows.Rows[0]["valor"]);
             Assert.Equal("caio", rows.Rows[1]["nome"]);
+
+            var byAlias = new Select<selcliente>().SetAlias("x").AddColumn(selcliente.nome);
+            byAlias.Where.Add(selcliente.id, DbType.Int32, OperadorRelacional.Igual, 2);
+            Assert.Equal("bia", new DataProvider(ConnectionContext.GetDefaultConnection()).ExecuteScalar(byAlias.ToString()));
         }
 
         [Fact]
@@ -37,6 +41,10 @@ namespace RENLEREN.Common.Tests
         {
             Assert.Equal("'O''Brien'", "O'Brien".ToSqlValue());
             Assert.Equal("preco >= 10.5", 10.5m.SqlFormat("preco", OperadorRelacional.MaiorOuIgual).Trim());
+            Assert.Equal("'d''água'::TEXT", Helper.Format("anyelement", "d'água"));
+            Assert.Equal("'1.5'", Helper.Format("numeric", "1,5"));
+            Assert.Equal("'{}'", Helper.Format("text[]", new string[0]));
+            Assert.Equal("nome IS Null", Where<string>.Format(new Attributes.DbColumn { ColumnName = "nome", SqlDataType = "varchar", MaxLength = 40 }, OperadorRelacional.Igual, null).Trim());
 
             var args = new ArgumentBuilder();
             args.Append("int", 1);

@@ -223,7 +223,7 @@ namespace RENLEREN.Common.DAL
 
         protected virtual List<TTableType> SelectMany(string where, params TEnumColumns[] columns)
         {
-            return SelectMany(where, _columnsToLoad?.ToArray(), null, -1);
+            return SelectMany(where, columns, null, -1);
         }
 
         protected virtual List<TTableType> SelectMany(string where, TEnumColumns[] columns, string sortBy,
@@ -608,7 +608,7 @@ namespace RENLEREN.Common.DAL
             {
                 bool propertyFounded;
                 ((ISetPropertyValueSupport)instance).SetPropertyValue(propertyName, value, out propertyFounded);
-                if (!propertyFounded) return;
+                if (propertyFounded) return;
             }
 
             DbEntityInfo item = GetProperties(instance)
@@ -629,7 +629,7 @@ namespace RENLEREN.Common.DAL
                 bool propertyFounded;
                 object value = ((IGetPropertyValueSupport)instance).GetPropertyValue(propertyName,
                     out propertyFounded);
-                if (!propertyFounded) return value;
+                if (propertyFounded) return value;
             }
 
             PropertyInfo pi = property ?? GetProperties(instance)
@@ -829,7 +829,7 @@ namespace RENLEREN.Common.DAL
 
         protected Task<List<TTableType>> SelectManyAsync(string where, params TEnumColumns[] columns)
         {
-            return SelectManyAsync(where, _columnsToLoad?.ToArray(), null, -1);
+            return SelectManyAsync(where, columns, null, -1);
         }
 
         protected Task<List<TTableType>> SelectManyAsync(string where, TEnumColumns[] columns, string sortBy,

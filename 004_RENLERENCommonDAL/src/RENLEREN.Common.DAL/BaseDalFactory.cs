@@ -228,6 +228,7 @@ namespace RENLEREN.Common.DAL
                             param.Value = detail.Value;
                             param.Size = detail.DbInfo.MaxLength;
                             
+                            parameters.RemoveAll(p => p.ParameterName == param.ParameterName);
                             parameters.Add(param);
 
                             // Anula o valor do campo da tabela de log

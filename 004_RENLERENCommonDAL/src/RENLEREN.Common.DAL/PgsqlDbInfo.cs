@@ -283,7 +283,6 @@ namespace RENLEREN.Common.DAL
                 case "int4":
                 case "int":
                 case "integer":
-                case "interval":
                     return DbType.Int32;
 
                 case "int8":
@@ -338,10 +337,14 @@ namespace RENLEREN.Common.DAL
                 case "int4":
                 case "int":
                 case "integer":
-                case "interval":
                     if (!nullable)
                         return typeof(int);
                     return typeof(int?);
+
+                case "interval":
+                    if (!nullable)
+                        return typeof(TimeSpan);
+                    return typeof(TimeSpan?);
 
                 case "int8":
                 case "bigint":

@@ -220,7 +220,7 @@ namespace RENLEREN.Common.DAL
                 }
                 else  if (ConnectionContext.ProviderName.In(new[] { "Devart.Data.PostgreSql", "CoreLab.PostgreSql" }) && !connectionString.ToLower().Contains("initial schema"))
                 {
-                    connectionString = connectionString.TrimEnd(';') + ";Initial Schema" + string.Join(",", searchPath);
+                    connectionString = connectionString.TrimEnd(';') + ";Initial Schema=" + string.Join(",", searchPath);
                 }
             }
 
@@ -742,13 +742,13 @@ namespace RENLEREN.Common.DAL
                 {
                     ConnectionContext.DbConnection.ConnectionString = ConfigureConnectionStringSchema(ConnectionContext.ConnectionString);
                     await ConnectionContext.DbConnection.OpenAsync();
-                }
 
-                if (!string.IsNullOrWhiteSpace(ConnectionContext.ConnectionStartCommand))
-                {
-                    using (var cmdStart = await CreateCommandAsync(ConnectionContext.ConnectionStartCommand))
+                    if (!string.IsNullOrWhiteSpace(ConnectionContext.ConnectionStartCommand))
                     {
-                        await cmdStart.ExecuteNonQueryAsync();
+                        using (var cmdStart = CreateCommand(ConnectionContext, ConnectionContext.ConnectionStartCommand))
+                        {
+                            await cmdStart.ExecuteNonQueryAsync();
+                        }
                     }
                 }
 

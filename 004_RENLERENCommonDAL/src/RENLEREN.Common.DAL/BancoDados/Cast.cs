@@ -219,7 +219,7 @@ namespace RENLEREN.Common.DAL.BancoDados
                     Int16[] tmp = valor as Int16[];
 
                     if (tmp.Length == 0)
-                        return null;
+                        return "null";
 
                     valueSql = tmp.Select(x => x.ToString()).ToArray();
                 }
@@ -228,7 +228,7 @@ namespace RENLEREN.Common.DAL.BancoDados
                     Int32[] tmp = valor as Int32[];
 
                     if (tmp.Length == 0)
-                        return null;
+                        return "null";
 
                     valueSql = tmp.Select(x => x.ToString()).ToArray();
                 }
@@ -237,7 +237,7 @@ namespace RENLEREN.Common.DAL.BancoDados
                     Int64[] tmp = valor as Int64[];
 
                     if (tmp.Length == 0)
-                        return null;
+                        return "null";
 
                     valueSql = tmp.Select(x => x.ToString()).ToArray();
                 }
@@ -290,7 +290,7 @@ namespace RENLEREN.Common.DAL.BancoDados
                 decimal dvalue = (decimal)value;
 
                 if (!decimalPlaces.HasValue)
-                    return dvalue.ToString("F", new CultureInfo("en-US"));
+                    return dvalue.ToString("0.00##########################", new CultureInfo("en-US"));
 
                 return dvalue.ToString("F" + decimalPlaces.Value.ToString(), new CultureInfo("en-US"));
             }
@@ -299,13 +299,13 @@ namespace RENLEREN.Common.DAL.BancoDados
                 float fvalue = (float)value;
 
                 if (!decimalPlaces.HasValue)
-                    return fvalue.ToString("F", new CultureInfo("en-US"));
+                    return fvalue.ToString("0.00##########################", new CultureInfo("en-US"));
 
                 return fvalue.ToString("F" + decimalPlaces.Value.ToString(), new CultureInfo("en-US"));
             }
             else
             {
-                return value.ToString();
+                return Convert.ToString(value, CultureInfo.InvariantCulture);
             }
         }
 
@@ -356,7 +356,7 @@ namespace RENLEREN.Common.DAL.BancoDados
                 return "null";
 
             // Retorna
-            return String.Format("'{0}'", Convert.ToDateTime(valor).ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz"));
+            return String.Format("'{0}'", (valor is DateTimeOffset ? (DateTimeOffset)valor : new DateTimeOffset(Convert.ToDateTime(valor))).ToString("yyyy-MM-ddTHH:mm:ss.fffffffzzz"));
         }
 
         public static string ToDbValue(object valor)

@@ -118,6 +118,11 @@ namespace RENLEREN.Common.DAL.ComandoSql
                     else
                     {
                         valAux = pValor.ToString().Replace(',', '.');
+                        if (pValor is string)
+                        {
+                            isAspas = true;
+                            valAux = valAux.Replace("'", "''").Replace("\\", "\\\\");
+                        }
                     }
                 }
                 else if (pTipoCampo.ToLower().Equals("boolean"))
@@ -143,6 +148,7 @@ namespace RENLEREN.Common.DAL.ComandoSql
                 }
                 else if (pTipoCampo.ToLower() == "anyelement")
                 {
+                    valAux = valAux.Replace("'", "''").Replace("\\", "\\\\");
                     cast = "::TEXT";
                 }
                 else if (pValor.GetType().IsArray)
@@ -176,8 +182,7 @@ namespace RENLEREN.Common.DAL.ComandoSql
                         }
                     }
 
-                    if (novaLista.Count > 0)
-                        valAux = " ARRAY[" + string.Join(",", novaLista) + "]";
+                    valAux = novaLista.Count > 0 ? " ARRAY[" + string.Join(",", novaLista) + "]" : "'{}'";
                 }
                 else
                 {

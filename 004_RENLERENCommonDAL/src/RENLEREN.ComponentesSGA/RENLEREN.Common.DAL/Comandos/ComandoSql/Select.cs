@@ -214,6 +214,10 @@ namespace RENLEREN.Common.DAL.ComandoSql
         public Select<TTable> SetAlias(string alias)
         {
             FromAlias = alias;
+            var wheres = Where;
+            Where = new WhereCollection<TTable>(alias) { Groups = wheres.Groups };
+            foreach (var where in wheres)
+                Where.Add(where);
 
             return this;
         }

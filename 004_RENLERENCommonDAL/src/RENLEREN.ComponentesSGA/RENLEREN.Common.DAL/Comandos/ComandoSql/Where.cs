@@ -72,7 +72,7 @@ namespace RENLEREN.Common.DAL.ComandoSql
         {
             var newValue = value;
 
-            if (dbColumn.SqlDataType.Equals("varchar", StringComparison.InvariantCultureIgnoreCase) && dbColumn.MaxLength > 0)
+            if (dbColumn.SqlDataType.Equals("varchar", StringComparison.InvariantCultureIgnoreCase) && dbColumn.MaxLength > 0 && value != null)
             {
                 newValue = Convert.ToString(newValue).Left(dbColumn.MaxLength);
             }
@@ -84,7 +84,7 @@ namespace RENLEREN.Common.DAL.ComandoSql
         {
             var newValue = value;
 
-            if (pCampo.SqlDataType.Equals("varchar", StringComparison.InvariantCultureIgnoreCase) && pCampo.MaxLength > 0)
+            if (pCampo.SqlDataType.Equals("varchar", StringComparison.InvariantCultureIgnoreCase) && pCampo.MaxLength > 0 && value != null)
             {
                 newValue = Convert.ToString(newValue).Left(pCampo.MaxLength);
             }
