@@ -49,6 +49,38 @@ namespace RENLEREN.Common.Tests
         }
 
         [Fact]
+        public void Scopes_EndCleanlyWhenTheCommitOrTheStartFails()
+        {
+            TestPostgres.Psql(TestPostgres.Database, "ALTER TABLE " + _table + " ADD UNIQUE (id) DEFERRABLE INITIALLY DEFERRED");
+            var context = ConnectionContext.GetDefaultConnection();
+            var scope = context.BeginTransactionScope();
+            new DataProvider(context).ExecuteNonQuery("INSERT INTO " + _table + " VALUES (1), (1)");
+            Assert.ThrowsAny<Exception>(() => scope.Complete());
+            scope.Dispose();
+            Assert.False(context.InTransaction);
+
+            var wrong = new ConnectionContext("Npgsql", TestPostgres.ConnectionString().Replace("Password=renleren", "Password=errada"));
+            Assert.ThrowsAny<Exception>(() => wrong.BeginTransactionScope());
+            Assert.Throws<ArgumentNullException>(() => new ConnectionScope(null, ConnectionScopeOptions.Default));
+            Assert.Null(ConnectionScope.Current);
+            Assert.False(wrong.IsPreserved);
+        }
+
+        [Fact]
+        public void StateChange_ReachesASubscriberAddedAfterTheConnectionOpened()
+        {
+            var context = new ConnectionContext("Npgsql", TestPostgres.ConnectionString());
+            var states = new System.Collections.Generic.List<System.Data.ConnectionState>();
+            using (context.BeginScope(ConnectionScopeOptions.AutoClose))
+            {
+                new DataProvider(context).ExecuteScalar("SELECT 1");
+                context.DbConnectionStateChange += (s, e) => states.Add(e.CurrentState);
+            }
+
+            Assert.Contains(System.Data.ConnectionState.Closed, states);
+        }
+
+        [Fact]
         public void NestedScopes_ShareOneConnection_AndAutoCloseClosesIt()
         {
             var context = ConnectionContext.GetDefaultConnection();

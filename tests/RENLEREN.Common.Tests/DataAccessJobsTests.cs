@@ -159,7 +159,11 @@ namespace RENLEREN.Common.Tests
             Assert.Equal("'2024-01-02T03:04:05.0000000-03:00'", Cast.ToDbValue(new DateTimeOffset(2024, 1, 2, 3, 4, 5, TimeSpan.FromHours(-3)), DbType.DateTimeOffset));
             var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
             System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("pt-BR");
-            try { Assert.Equal("1.5", Cast.ToDbNumeric(1.5)); }
+            try
+            {
+                Assert.Equal("1.5", Cast.ToDbNumeric(1.5));
+                Assert.Equal("1.50", new Attributes.DbColumn { DecimalDefaultValue = "1.5" }.DecimalDefaultValue);
+            }
             finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
         }
 

@@ -38,7 +38,7 @@ namespace RENLEREN.Common.Tests
 
             csv.ExportDataTable(table);
 
-            Assert.Equal(new[] { "produto;valor;data", "caneta  azul;1234.50;05/11/2024", "\"lápis\" <HB> & cia;2.00;01/03/2025", ";10.00" },
+            Assert.Equal(new[] { "produto;valor;data", "caneta  azul;1234.50;05/11/2024", "\"lápis\" <HB> & cia;2.00;01/03/2025", ";10.00;" },
                 File.ReadAllLines(csv.OutputFileName));
         }
 

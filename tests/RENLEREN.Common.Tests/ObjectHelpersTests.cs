@@ -31,6 +31,9 @@ namespace RENLEREN.Common.Tests
 
             [CloneSettings(false)]
             public string Cache { get; set; }
+
+            public List<string> Tags { get; } = new List<string>();
+            public HashSet<string> Marcas { get; set; }
         }
 
         public class Cliente
@@ -44,8 +47,20 @@ namespace RENLEREN.Common.Tests
 
             public object GetPropertyValue(string propertyName, out bool handled)
             {
-                handled = propertyName != "Senha";
+                handled = propertyName == "Senha";
                 return "***";
+            }
+        }
+
+        public class Gravado : ISetPropertyValueSupport
+        {
+            public string Nome { get; set; }
+
+            public void SetPropertyValue(string propertyName, object value, out bool handled)
+            {
+                handled = propertyName == "Nome";
+                if (handled)
+                    Nome = "[" + value + "]";
             }
         }
 
@@ -59,7 +74,8 @@ namespace RENLEREN.Common.Tests
         [Fact]
         public void Clone_CopiesDeeplyButSharesWhatByReferenceMarks_AndEqualsIgnoresWhatIsMarked()
         {
-            var pedido = new Pedido { Numero = 1, Itens = new List<string> { "a" }, Cliente = new Cliente { Nome = "ana" }, Vendedor = new Cliente { Nome = "bia" }, Lido = DateTime.Now, Cache = "x" };
+            var pedido = new Pedido { Numero = 1, Itens = new List<string> { "a" }, Cliente = new Cliente { Nome = "ana" }, Vendedor = new Cliente { Nome = "bia" }, Lido = DateTime.Now, Cache = "x", Marcas = new HashSet<string> { "m", null } };
+            pedido.Tags.Add("t");
             Pedido copia = pedido.Clone();
 
             Assert.NotSame(pedido.Cliente, copia.Cliente);
@@ -67,6 +83,9 @@ namespace RENLEREN.Common.Tests
             Assert.NotSame(pedido.Itens, copia.Itens);
             Assert.Same(pedido.Vendedor, copia.Vendedor);
             Assert.Null(copia.Cache);
+            Assert.Equal(new[] { "t" }, copia.Tags);
+            Assert.Equal(pedido.Marcas, copia.Marcas);
+            Assert.Equal("[a]", ((Gravado)CloneHelper.Clone(new Gravado { Nome = "a" })).Nome);
 
             copia.Cache = "x";
             copia.Lido = DateTime.MinValue;
@@ -133,6 +152,9 @@ namespace RENLEREN.Common.Tests
             Assert.Equal("c", "a.b.c".SubstringAfterLast("."));
             Assert.Equal("a.b", "a.b.c".SubstringBeforeLast("."));
             Assert.True("31/12/2024".IsValidDateFormatBR());
+            Assert.True("30/01/2024".IsValidDateFormatBR());
+            Assert.False("00/01/2024".IsValidDateFormatBR());
+            Assert.False(new object().IsDisposible());
             Assert.True("123".IsNumber());
             Assert.True("<a/>".IsXmlValid());
             Assert.False("<a>".IsXmlValid());
@@ -210,6 +232,11 @@ namespace RENLEREN.Common.Tests
             process.RaiseProgress(new ProgressEventArgs(50, "meio"));
             process.RaiseComplete(new CompleteEventArgs(new InvalidOperationException("x")));
             Assert.Equal(new[] { "start a", "50% meio", "fim True x" }, seen.ToArray());
+            var posted = new System.Threading.ManualResetEventSlim();
+            process.SynchronizationContext = new System.Threading.SynchronizationContext();
+            process.Start += (s, e) => posted.Set();
+            process.RaiseStart(new StartEventArgs("b"));
+            Assert.True(posted.Wait(5000));
 
             Assert.Equal("nenhuma", Parametros.Empresa);
             Parametros.Empresa = "RENLEREN";
@@ -267,6 +294,7 @@ namespace RENLEREN.Common.Tests
             FileInfo script = new DBUpgrade.ScriptFactory().CreateFromDirectory(dir);
             TestPostgres.Psql(database, file: script.FullName);
             TestPostgres.Psql(database, file: script.FullName);
+            Assert.DoesNotContain("upgrade-script_", File.ReadAllText(new DBUpgrade.ScriptFactory().CreateFromDirectory(dir).FullName));
 
             Assert.Equal("email", TestPostgres.Psql(database, "SELECT column_name FROM information_schema.columns WHERE table_name = 'cliente' AND column_name = 'email'"));
             Assert.Equal("ix_cliente_nome|ix_pedido_id", TestPostgres.Psql(database, "SELECT string_agg(indexname, '|' ORDER BY indexname) FROM pg_indexes WHERE schemaname = 'public'"));

@@ -19,6 +19,8 @@ namespace RENLEREN.Common.Tests
             public int Tamanho { get; set; }
             public List<string> Recentes { get; set; }
             public Janela Janela { get; set; }
+            public int? Zoom { get; set; }
+            public DayOfWeek Dia { get; set; }
         }
 
         public class Janela
@@ -52,6 +54,7 @@ namespace RENLEREN.Common.Tests
             Assert.True(Helpers.ComparerHelper.Equals(original, Preferencias.Deserialize(original.Serialize())));
             Assert.True(Helpers.ComparerHelper.Equals(original, SerializationHelper.Deserialize<Preferencias>(SerializationHelper.XmlSerialize(original, true, true))));
             Assert.True(Helpers.ComparerHelper.Equals(original, SerializationHelper.XDeserialize<Preferencias>(original.XSerialize(System.Text.Encoding.UTF8), System.Text.Encoding.UTF8)));
+            Assert.True(Helpers.ComparerHelper.Equals(original, Preferencias.XDeserialize(original.XSerialize())));
             Assert.True(Helpers.ComparerHelper.Equals(original, Preferencias.DataContractDeserialize(original.DataContractSerialize())));
 
             SerializationHelper.SerializeAndSave(original, Path.Combine(dir, "prefs.xml"));
@@ -82,10 +85,14 @@ namespace RENLEREN.Common.Tests
         public void Merge_FillsOnlyWhatTheFileHolds()
         {
             string file = Path.Combine(TestPostgres.NewTempDirectory(), "merge.xml");
-            File.WriteAllText(file, "<Preferencias><Nome>novo</Nome><Recentes><string>x</string></Recentes><Janela><Largura>1024</Largura></Janela></Preferencias>");
+            File.WriteAllText(file, "<Preferencias><Nome>novo</Nome><Recentes><string>x</string></Recentes><Janela><Largura>1024</Largura></Janela><Zoom>2</Zoom><Dia>Friday</Dia></Preferencias>");
             var prefs = new Preferencias { Nome = "velho", Tamanho = 9, Recentes = new List<string> { "a" } };
+            var settings = new Preferencias();
 
             SerializationHelper.Merge(prefs, file);
+            Serializacao.Merge(settings, file);
+
+            Assert.Equal(new object[] { 2, DayOfWeek.Friday, 2, DayOfWeek.Friday }, new object[] { prefs.Zoom, prefs.Dia, settings.Zoom, settings.Dia });
 
             Assert.Equal("novo", prefs.Nome);
             Assert.Equal(9, prefs.Tamanho);
@@ -123,6 +130,10 @@ namespace RENLEREN.Common.Tests
 
             helper.PreSerialize(new Nota { Emitente = "Nome muito comprido", UF = "SP", Serie = "1" }, PreSerializeOptions.Validar);
             Assert.Equal("O preenchimento da tag \"Emitente\" (Nome do emitente) do grupo \"Nota\" está incorreto (Nome muito comprido). O valor da tag não pode ultrapassar o tamanho de 10 caractere(s).", Assert.Single(helper.Mensagens));
+
+            nota = new Nota { Emitente = " Ana  Maria " };
+            helper.PreSerialize(nota, PreSerializeOptions.RemoverEspacosDesnessarios);
+            Assert.Equal("Ana Maria", nota.Emitente);
         }
 
         [Fact]

@@ -88,7 +88,9 @@ namespace RENLEREN.Common.Tests
 
             Assert.Equal(ResultStatus.Sucess, ftp.Rename("notas/2024/nota.txt", "notas/2024/nota2.txt").Status);
             Assert.True(File.Exists(Path.Combine(root, "notas", "2024", "nota2.txt")));
-            Assert.StartsWith("Origem", ftp.Rename("notas/2024/falta.txt", "notas/2024/y.txt").Message);
+            var missing = ftp.Rename("notas/2024/falta.txt", "notas/2024/y.txt");
+            Assert.Equal(ResultStatus.Failed, missing.Status);
+            Assert.StartsWith("Origem", missing.Message);
             Assert.Equal(ResultStatus.Failed, ftp.DeleteFile("notas/2024/falta.txt").Status);
             Assert.Equal(ResultStatus.Sucess, ftp.DeleteDirectory("notas").Status);
             Assert.False(Directory.Exists(Path.Combine(root, "notas")));

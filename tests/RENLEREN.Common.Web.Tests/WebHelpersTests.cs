@@ -88,6 +88,12 @@ namespace RENLEREN.Common.Web.Tests
         public void FunctionCall_WritesADateWithJavaScriptsMonthFromZero()
         {
             Assert.Equal("abrir(new Date(2025, 3, 15));", new JavaScript().CreateFunctionCall("abrir", new DateTime(2025, 4, 15)));
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("pt-BR");
+            try { Assert.Equal("abrir('O\\u0027Brien',1.5);", new JavaScript().CreateFunctionCall("abrir", "O'Brien", 1.5)); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+            Assert.Equal("function(sender, args){novo();}", JavaScript.JavaScriptEventMerge(null, "novo();"));
+            Assert.Equal("function(sender, args){novo();antigo(sender, args);}", JavaScript.JavaScriptEventMerge("antigo; ", "novo();"));
         }
 
         [Fact]

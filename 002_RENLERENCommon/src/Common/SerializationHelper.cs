@@ -151,7 +151,7 @@ namespace RENLEREN.Common
                         if (removerEspacosDesnecessarios)
                         {
                             //Trata espaços em branco desnecessários e limpa espaço do começo e fim se houver
-                            propertyInfo.Value = Regex.Replace(propertyInfo.Value as string, @"\s{2,}", "").Trim();
+                            propertyInfo.Value = Regex.Replace(propertyInfo.Value as string, @"\s{2,}", " ").Trim();
                             if (Convert.ToString(propertyInfo.Value) == string.Empty)
                             {
                                 propertyInfo.Value = null;
@@ -219,6 +219,11 @@ namespace RENLEREN.Common
                             //Grava modificações no Objeto pai
                             helper.SetPropertyValue(propertyInfo.Name, propertyInfo.Value);
                         }
+                    }
+                    else if (!object.Equals(originalValue, propertyInfo.Value))
+                    {
+                        //Grava as limpezas no Objeto pai também sem validação
+                        helper.SetPropertyValue(propertyInfo.Name, propertyInfo.Value);
                     }
                 }
             }
@@ -536,7 +541,11 @@ namespace RENLEREN.Common
                         object valCN = xmlNode.Value ?? xmlNode.InnerText;
                         if (property.PropertyType.IsValueType || property.PropertyType.Equals(typeof(string)) || property.PropertyType.Name.StartsWith("Nullable") || valCN == null || property.PropertyType.Name.Equals("Byte[]"))
                         {
-                            valCN = Convert.ChangeType(valCN, property.PropertyType);
+                            var targetType = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+                            if (targetType != property.PropertyType && string.Empty.Equals(valCN)) valCN = null;
+                            else if (targetType.IsEnum) valCN = Enum.Parse(targetType, (string)valCN);
+                            else if (targetType == typeof(byte[])) valCN = Convert.FromBase64String((string)valCN);
+                            else valCN = Convert.ChangeType(valCN, targetType);
                             if (!Object.Equals(valRX, valCN))
                                 property.SetValue(objectToMerge, valCN, null);
                         }
@@ -595,7 +604,7 @@ namespace RENLEREN.Common
 
         public static XElement XSerialize(object obj)
         {
-            return XSerialize(obj, Encoding.ASCII);
+            return XSerialize(obj, Encoding.UTF8);
         }
 
         public static XElement XSerialize(object obj, Encoding encoding)
@@ -611,7 +620,7 @@ namespace RENLEREN.Common
 
         public static T XDeserialize<T>(XElement xElement)
         {
-            return XDeserialize<T>(xElement, Encoding.ASCII);
+            return XDeserialize<T>(xElement, Encoding.UTF8);
         }
 
         public static T XDeserialize<T>(XElement xElement, Encoding encoding)

@@ -259,7 +259,7 @@ namespace RENLEREN.Common {
             string MACAddress = string.Empty;
             foreach (var mo in moc) {
                 if (MACAddress == string.Empty) {
-                    MACAddress = mo["MacAddress"].ToString();
+                    MACAddress = Convert.ToString(mo["MacAddress"]);
                 }
                 mo.Dispose();
             }
@@ -325,7 +325,7 @@ namespace RENLEREN.Common {
         public static System.Web.SessionState.HttpSessionState CurrentWebSession {
             get {
                 if (IsAspNetApp) {
-                    return (_session == null ? (_session = HttpContext.Current.Session) : (_session));
+                    return (_session == null ? HttpContext.Current.Session : (_session));
                 } else {
                     return null;
                 }
@@ -353,7 +353,7 @@ namespace RENLEREN.Common {
             using (var objMemory = ManagementObjectHelper.GetObject(Enums.Win32Object.Win32_PhysicalMemory))
             using (var objMotherboard = ManagementObjectHelper.GetObject(Enums.Win32Object.Win32_BaseBoard)) {
                 if (objCS != null) {
-                    info.PhysicalMemory = Math.Max((ulong)objCS.GetPropertyValue("TotalPhysicalMemory"), (ulong)objMemory.GetPropertyValue("Capacity"));
+                    info.PhysicalMemory = Math.Max((ulong)objCS.GetPropertyValue("TotalPhysicalMemory"), objMemory == null ? 0UL : (ulong)objMemory.GetPropertyValue("Capacity"));
                     info.Domain = (string)objCS.GetPropertyValue("domain");
                 }
 

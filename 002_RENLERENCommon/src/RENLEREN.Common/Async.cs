@@ -44,12 +44,13 @@ namespace RENLEREN.Common
         /// <summary>Performs complete events</summary>
         public event EventHandler<TCompleteEventArgs> Complete;
 
-        public AsyncNotificationProcess() { }
-        public AsyncNotificationProcess(SynchronizationContext synchronizationContext) : this() {
-            this.SynchronizationContext = synchronizationContext;
+        public AsyncNotificationProcess() {
             this._invokeStartHandler = this.InvokeStartHandler;
             this._invokeProgressHandler = this.InvokeProgressHandler;
             this._invokeCompleteHandler = this.InvokeCompleteHandler;
+        }
+        public AsyncNotificationProcess(SynchronizationContext synchronizationContext) : this() {
+            this.SynchronizationContext = synchronizationContext;
         }
 
  

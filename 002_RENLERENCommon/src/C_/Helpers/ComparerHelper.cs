@@ -220,7 +220,7 @@ namespace RENLEREN.Common.Helpers
             {
                 bool handled;
                 object value = ((IGetPropertyValueSupport)instance).GetPropertyValue(property.Name, out handled);
-                if (!handled)
+                if (handled)
                 {
                     return value;
                 }
@@ -234,7 +234,7 @@ namespace RENLEREN.Common.Helpers
             {
                 bool handled;
                 ((ISetPropertyValueSupport)instance).SetPropertyValue(property.Name, value, out handled);
-                if (!handled)
+                if (handled)
                 {
                     return;
                 }

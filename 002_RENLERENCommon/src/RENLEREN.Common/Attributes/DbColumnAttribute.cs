@@ -75,7 +75,7 @@ namespace RENLEREN.Common.Attributes
             {
                 if (DefaultValue != null)
                 {
-                    return Convert.ToDecimal(DefaultValue).ToString("0.00");
+                    return Convert.ToDecimal(DefaultValue).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 return null;

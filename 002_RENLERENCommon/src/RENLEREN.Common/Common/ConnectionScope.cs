@@ -47,6 +47,16 @@ namespace RENLEREN.Common
         /// Chamado uma única vez, no Dispose do escopo.
         /// </summary>
         protected abstract void OnEnd();
+
+        /// <summary>
+        /// Tira de Current o escopo cujo construtor falhou, sem chamar OnEnd.
+        /// </summary>
+        protected void Abandon()
+        {
+            _disposed = true;
+            if (_current == this)
+                _current = _parent;
+        }
     }
 
     /// <summary>
@@ -62,7 +72,10 @@ namespace RENLEREN.Common
         public ConnectionScope(ConnectionContext connection, ConnectionScopeOptions options)
         {
             if (connection == null)
+            {
+                Abandon();
                 throw new ArgumentNullException("connection");
+            }
 
             Connection = connection;
             Options = options;
@@ -87,7 +100,16 @@ namespace RENLEREN.Common
         public ConnectionTransactionScope(ConnectionContext connection)
             : base(connection, ConnectionScopeOptions.Default)
         {
-            Connection.BeginTransaction();
+            try
+            {
+                Connection.BeginTransaction();
+            }
+            catch
+            {
+                Abandon();
+                Connection.EndPreserve();
+                throw;
+            }
         }
 
         public void Complete()
@@ -95,8 +117,8 @@ namespace RENLEREN.Common
             if (_completed)
                 throw new InvalidOperationException("O escopo de transação já foi concluído.");
 
-            _completed = true;
             Connection.CommitTransaction();
+            _completed = true;
         }
 
         protected override void OnEnd()

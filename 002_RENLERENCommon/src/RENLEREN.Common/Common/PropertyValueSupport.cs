@@ -2,7 +2,7 @@ namespace RENLEREN.Common.Improvements
 {
     /// <summary>
     /// Objeto que responde ele mesmo à leitura de uma propriedade por nome (ComparerHelper, CloneHelper).
-    /// Como os chamadores o leem: handled = false, o valor retornado é usado; true, o chamador lê a propriedade.
+    /// Como os chamadores o leem: handled = true, o valor retornado é usado; false, o chamador lê a propriedade.
     /// </summary>
     public interface IGetPropertyValueSupport
     {
@@ -11,7 +11,7 @@ namespace RENLEREN.Common.Improvements
 
     /// <summary>
     /// Objeto que responde ele mesmo à gravação de uma propriedade por nome (ComparerHelper, CloneHelper).
-    /// Como os chamadores o leem: handled = false, o objeto gravou; true, o chamador grava a propriedade.
+    /// Como os chamadores o leem: handled = true, o objeto gravou; false, o chamador grava a propriedade.
     /// </summary>
     public interface ISetPropertyValueSupport
     {

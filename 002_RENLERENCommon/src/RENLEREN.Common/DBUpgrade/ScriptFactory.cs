@@ -22,7 +22,7 @@ namespace RENLEREN.Common.DBUpgrade {
             // Listar Arquivo
             StringBuilder sb = new StringBuilder();
             foreach (var spath in Directory.GetFiles(diretoryPath).OrderBy(x => x, StringComparer.OrdinalIgnoreCase)) {
-                if (Regex.IsMatch(spath, @"\.(sql|psql)$")) {
+                if (Regex.IsMatch(spath, @"\.(sql|psql)$") && !Path.GetFileName(spath).StartsWith("upgrade-script_")) {
                     var scriptText = FileHelper.ReadTextFile(spath, Encoding.Default).Conteudo;
                     var cleanScriptText = CleanScript(scriptText, false);
                     // Pega conteúdo

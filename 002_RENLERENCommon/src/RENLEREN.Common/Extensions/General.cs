@@ -20,7 +20,7 @@ namespace System
 
         private static string rgExprYear = @"(?<ano>[0-9]{4})";
         private static string rgExprMonth = @"(?<mes>1[012]|0[1-9])";
-        private static string rgExprDay = @"(?<dia>([012][0-9]|31)(?=/(01|03|05|07|08|10|12))|([012][0-9]|30)(?=/(04|06|09|11))|([01][0-9]|2[0-8])(?=/02)|([01][0-9]|2[0-9])(?=/02/(19|2[01])([02468][048]|[13579][26])))";
+        private static string rgExprDay = @"(?<dia>(0[1-9]|[12][0-9]|3[01])(?=/(01|03|05|07|08|10|12))|(0[1-9]|[12][0-9]|30)(?=/(04|06|09|11))|(0[1-9]|1[0-9]|2[0-8])(?=/02)|(0[1-9]|1[0-9]|2[0-9])(?=/02/(19|2[01])([02468][048]|[13579][26])))";
 
         public static bool IsIsoDateFormat(this string str)
         {
@@ -153,6 +153,10 @@ namespace System
                 return mapping.TargetMethods.Where(x => x == methodInfo).Any();
             }
             catch (ObjectDisposedException)
+            {
+                return false;
+            }
+            catch (ArgumentException)
             {
                 return false;
             }

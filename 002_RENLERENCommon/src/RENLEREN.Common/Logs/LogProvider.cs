@@ -14,6 +14,7 @@ namespace RENLEREN.Common
         public ModeloLog Modelo { get; set; }
 
         private FileInfo logFile;
+        private static readonly object logLock = new object();
         public FileInfo LogFile { get { return logFile; } set { logFile = value; } }
 
         public static ModeloLog ModeloPadrao
@@ -233,6 +234,7 @@ namespace RENLEREN.Common
 
             try
             {
+                lock (logLock)
                 using (StreamWriter objStreamWriter = new StreamWriter(logFile.FullName, true))
                 {
                     lock (objStreamWriter)

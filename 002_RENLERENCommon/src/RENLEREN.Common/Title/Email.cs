@@ -82,7 +82,7 @@ namespace RENLEREN.Common
                 pCredentials.UserName = this.usuario;
                 pCredentials.Password = this.senha;
 
-                SmtpClient pSmtp = new SmtpClient { Host = this.smtpHost, EnableSsl = true, Port = this.smtpPort > 0 ? this.smtpPort : 25, Timeout = 0, Credentials = pCredentials };
+                SmtpClient pSmtp = new SmtpClient { Host = this.smtpHost, EnableSsl = true, Port = this.smtpPort > 0 ? this.smtpPort : 25, Timeout = 100000, Credentials = pCredentials };
                 pSmtp.Send(pMensagem);
             }
         }

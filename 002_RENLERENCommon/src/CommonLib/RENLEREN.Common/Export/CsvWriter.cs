@@ -77,7 +77,7 @@ namespace RENLEREN.Common.Export {
                 }//fim if viisible
             }// fim for columns
 
-            this.WriteLine(strLine.TrimEnd(new char[] { ';' }));
+            this.WriteLine(strLine.Length > 0 ? strLine.Remove(strLine.Length - 1) : strLine);
         }
     }
 }

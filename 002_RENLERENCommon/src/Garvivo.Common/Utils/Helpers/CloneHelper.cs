@@ -112,7 +112,8 @@ namespace RENLEREN.Common.Helpers
 
                 while (enumerator.MoveNext())
                 {
-                    method_add.Invoke(clonedObject, new object[] { Clone(enumerator.Current) });
+                    object v = enumerator.Current;
+                    method_add.Invoke(clonedObject, new object[] { v == null || v.GetType().IsSimpleType() ? v : Clone(v) });
                 }
 
                 return clonedObject;
@@ -163,6 +164,12 @@ namespace RENLEREN.Common.Helpers
                         if (cloneSettings.ValueType == CloneType.ByVal)
                         {
                             var clonedValue = Clone(value);
+                            if (refValue is IList)
+                            {
+                                ((IList)refValue).Clear();
+                                foreach (var item in (IList)clonedValue)
+                                    ((IList)refValue).Add(item);
+                            }
                         }
                     }
                     else
@@ -181,7 +188,7 @@ namespace RENLEREN.Common.Helpers
             {
                 bool supported;
                 object value = ((IGetPropertyValueSupport)instance).GetPropertyValue(property.Name, out supported);
-                if (!supported)
+                if (supported)
                     return value;
             }
 
@@ -194,7 +201,7 @@ namespace RENLEREN.Common.Helpers
             {
                 bool supported;
                 ((ISetPropertyValueSupport)instance).SetPropertyValue(property.Name, value, out supported);
-                if (!supported)
+                if (supported)
                     return;
             }
 

@@ -191,7 +191,7 @@ namespace RENLEREN.Common
                                             RawLine = match.Value.Replace("\r", ""),
                                             IsDirectory = match.Groups["flag"].Value == "<DIR>",
                                             IsSymbolicLink = false,
-                                            IsNormalFile = true,
+                                            IsNormalFile = match.Groups["flag"].Value != "<DIR>",
                                             Name = fileName.Contains("/") ? fileName.SubstringAfterLast("/") : fileName,
                                             RelativePath = fileName.Contains("/") ? fileName.SubstringBeforeLast("/") : null,
                                         });
@@ -523,7 +523,7 @@ namespace RENLEREN.Common
 
             if (!this.FileExists(sourceAbsoluteUrl.AbsolutePath))
             {
-                result.Status = ResultStatus.Sucess;
+                result.Status = ResultStatus.Failed;
                 result.Message = string.Format("Origem '{0}' não encontrado!", sourceAbsoluteUrl.AbsolutePath);
 
                 return result;

@@ -73,7 +73,7 @@ namespace RENLEREN.Common.WebHelpers
 
                 if (p is string)
                 {
-                    scriptParams.Add(String.Format("'{0}'", p));
+                    scriptParams.Add(String.Format("'{0}'", System.Web.HttpUtility.JavaScriptStringEncode((string)p)));
                     continue;
                 }
 
@@ -90,7 +90,7 @@ namespace RENLEREN.Common.WebHelpers
                     continue;
                 }
 
-                scriptParams.Add(p.ToString());
+                scriptParams.Add(Convert.ToString(p, System.Globalization.CultureInfo.InvariantCulture));
             }
 
             string func_call = nomeFuncao + "(" + String.Join(",", scriptParams) + ");";
@@ -100,6 +100,7 @@ namespace RENLEREN.Common.WebHelpers
 
         public static string JavaScriptEventMerge(string jsValorAtualEvento, string jsValorNovoEvento)
         {
+            jsValorAtualEvento = jsValorAtualEvento ?? string.Empty;
             if (jsValorAtualEvento.Contains(jsValorNovoEvento))
                 return jsValorAtualEvento;
 
@@ -137,7 +138,7 @@ namespace RENLEREN.Common.WebHelpers
                     sb.Append(jsValorNovoEvento);
                     sb.Append("}");
                 }
-                else if (System.Text.RegularExpressions.Regex.IsMatch(jsValorAtualEvento, @"^\w+$"))
+                else if (System.Text.RegularExpressions.Regex.IsMatch(jsValorAtualEvento, @"^\s*\w+\s*;?\s*$"))
                 {
                     //apenas chamada de funçao javascript
 

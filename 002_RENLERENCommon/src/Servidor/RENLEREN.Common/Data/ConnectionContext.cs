@@ -45,8 +45,8 @@ namespace RENLEREN.Common
                     this._dbConnection = value;
                     if (value != null)
                     {
-                        this.DbConnection.StateChange -= this.DbConnectionStateChange;
-                        this.DbConnection.StateChange += this.DbConnectionStateChange;
+                        this.DbConnection.StateChange -= this.OnDbConnectionStateChange;
+                        this.DbConnection.StateChange += this.OnDbConnectionStateChange;
                     }
                 }
             }
@@ -141,6 +141,11 @@ namespace RENLEREN.Common
         /// Indica um aleração na conexao com o banco.
         /// </summary>
         public event StateChangeEventHandler DbConnectionStateChange;
+
+        private void OnDbConnectionStateChange(object sender, StateChangeEventArgs e)
+        {
+            this.DbConnectionStateChange?.Invoke(sender, e);
+        }
 
 
 
@@ -292,9 +297,16 @@ namespace RENLEREN.Common
         {
             if (this.CurrentDbTransaction != null)
             {
-                this.CurrentDbTransaction.Commit();
-                this.CurrentDbTransaction.Dispose();
-                this.CurrentDbTransaction = null;
+                try
+                {
+                    this.CurrentDbTransaction.Commit();
+                }
+                finally
+                {
+                    // Commit que falha encerra a transação: o rollback seguinte não a encontra mais
+                    this.CurrentDbTransaction.Dispose();
+                    this.CurrentDbTransaction = null;
+                }
             }
 
             if (!this.IsPreserved && DbConnection != null && DbConnection.State != ConnectionState.Closed)
