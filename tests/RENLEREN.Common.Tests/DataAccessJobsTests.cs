@@ -39,6 +39,8 @@ namespace RENLEREN.Common.Tests
 
             var sqlServer = new ConnectionString("System.Data.SqlClient", new ConnectionString(DotNetDataProvider.System_Data_SqlClient, "srv", 0, "base", "sa", "x").ToString());
             Assert.Equal(new object[] { "srv", "base", "sa", 1433 }, new object[] { sqlServer.Servidor, sqlServer.NomeBanco, sqlServer.Usuario, sqlServer.Porta });
+            var oracle = new ConnectionString(DotNetDataProvider.Oracle_DataAccess_Client, "Data Source = (DESCRIPTION=(ADDRESS=(HOST=ora.local)(PORT=1522))(CONNECT_DATA=(SERVICE_NAME=vendas)));User Id = scott;Password=tiger");
+            Assert.Equal(new object[] { "ora.local", 1522, "vendas", "scott" }, new object[] { oracle.Servidor, oracle.Porta, oracle.NomeBanco, oracle.Usuario });
 
             Assert.Equal(SGBD.PostgreSQL, ConnectionString.GetSGBD("Npgsql"));
             Assert.Equal(SGBD.MySQL, ConnectionString.GetSGBD("MySql.Data.MySqlClient"));

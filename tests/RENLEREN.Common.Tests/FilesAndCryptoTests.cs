@@ -77,6 +77,7 @@ namespace RENLEREN.Common.Tests
             Assert.Equal("attachment", part.Content_Disposition);
             Assert.Equal("relatório.txt", part.Filename);
             Assert.Equal("Y29udGV1ZG8=", part.Content);
+            Assert.Equal("text/plain", new MIMEPart("Content-Type: text/plain\r\n\r\nx").Content_Type);
         }
 
         [Fact]

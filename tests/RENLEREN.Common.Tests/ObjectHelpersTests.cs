@@ -123,6 +123,9 @@ namespace RENLEREN.Common.Tests
             Assert.False(info.ValidateFixedLength(2));
             Assert.True(info.ValidatePattern("^[0-9]$"));
             Assert.True(info.ValidateEnumerator(new[] { "3", "4" }));
+            Assert.True((bool)binding.ExecuteMethod("Equals", binding.GetObject()));
+            binding.SetPropertyValue("Numero", 41);
+            Assert.False(binding.GetProperty("Numero").ValidatePattern("4|5"));
         }
 
         [Fact]
@@ -131,6 +134,7 @@ namespace RENLEREN.Common.Tests
             Assert.Equal("A", EnumHelper.StringValueOf(Situacao.Ativo));
             Assert.Equal("5", EnumHelper.StringValueOf(Situacao.Inativo));
             Assert.Equal("Bloqueado", EnumHelper.StringValueOf(Situacao.Bloqueado, false));
+            Assert.Equal("9", EnumHelper.StringValueOf((Situacao)9));
             Assert.Equal("Ativo", EnumHelper.DescriptionOf(Situacao.Ativo));
             Assert.Equal("Inativo há tempo", Helpers.EnumHelper.DescriptionOf(Situacao.Inativo));
             Assert.Equal(Situacao.Ativo, "a".EnumValueOf<Situacao>());

@@ -46,8 +46,9 @@ namespace RENLEREN.Common.Tests
             var bad = new XmlDocument();
             bad.LoadXml("<nota xmlns=\"urn:nota\"><numero>doze</numero></nota>");
 
-            Assert.Null(new XmlHelper().ValidarSchema(good, xsd));
-            Assert.StartsWith("Erro no layout XML\r\nLinha: 1 Coluna: ", new XmlHelper().ValidarSchema(bad, xsd));
+            var helper = new XmlHelper();
+            Assert.StartsWith("Erro no layout XML\r\nLinha: 1 Coluna: ", helper.ValidarSchema(bad, xsd));
+            Assert.Null(helper.ValidarSchema(good, xsd));
             Assert.StartsWith("\nArquivo ", new XmlHelper().ValidarSchema(good, Path.Combine(_dir, "falta.xsd")));
         }
     }
@@ -105,6 +106,7 @@ namespace RENLEREN.Common.Tests
             File.Delete(SecuritySettings.Path);
 
             Assert.Equal("usuario", loaded.Tabela);
+            Assert.True(loaded.Found);
             Assert.Equal(new[] { "login", "senha" }, loaded.Colunas.Select(c => c.ColunaQuery).ToArray());
         }
     }

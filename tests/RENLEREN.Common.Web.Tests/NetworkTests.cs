@@ -224,7 +224,7 @@ namespace RENLEREN.Common.Tests
                 Assert.Equal(ResquestStatus.Error, new RestWebServiceHelper(null).Consume().Status);
 
                 Assert.Equal("GET /api/notas/buscar?numero=12&data=2024-01-02+03%3a04%3a05 application/json ", requests[0].Replace("%3A", "%3a"));
-                Assert.Equal("POST /api/notas application/json /" + System.Web.HttpUtility.UrlEncode("{\"numero\":12}"), requests[1]);
+                Assert.Equal("POST /api/notas application/json json=" + System.Web.HttpUtility.UrlEncode("{\"numero\":12}"), requests[1]);
 
                 Assert.True(WebResource.IsAvailable("http://127.0.0.1:" + port + "/api"));
                 Assert.False(WebResource.IsAvailable("http://127.0.0.1:" + port + "/falha"));

@@ -142,6 +142,11 @@ namespace RENLEREN.Common.Web.Tests
             Assert.StartsWith("background: #FFFFFF;background: -moz-linear-gradient(left, #FFFFFF 0%, #000000 100%);", results["gradient"]);
             Assert.Equal(CssClassBuilder.CreateGradientBackground("#FFFFFF", "#000000"), CssClassBuilder.CreateGradientBackground(System.Drawing.Color.FromArgb(255, 255, 255), System.Drawing.Color.FromArgb(0, 0, 0)));
             Assert.Equal("http://site/pagina.aspx?b=2", results["query"]);
+
+            var builder = new CssClassBuilder(".a") { FontSize = new System.Web.UI.WebControls.Unit(12), PaddingLeft = new System.Web.UI.WebControls.Unit(2), UseImportantDeclaration = true };
+            builder.AddStyle("cursor", "pointer");
+            builder.Clear();
+            Assert.Equal("{}", builder.ToString());
         }
 
         [Fact]

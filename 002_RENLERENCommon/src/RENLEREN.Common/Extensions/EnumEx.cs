@@ -35,8 +35,8 @@ namespace RENLEREN.Common
         public static object ValueOf(Enum enumerator, bool checkIntValue = true)
         {
             var p = enumerator.GetType().GetField(enumerator.ToString());
-            var attribute = (EnumDataAttribute[])p.GetCustomAttributes(typeof(EnumDataAttribute), false);
-            var xmlAttribute = (XmlEnumAttribute[])p.GetCustomAttributes(typeof(XmlEnumAttribute), false);
+            var attribute = p == null ? new EnumDataAttribute[0] : (EnumDataAttribute[])p.GetCustomAttributes(typeof(EnumDataAttribute), false);
+            var xmlAttribute = p == null ? new XmlEnumAttribute[0] : (XmlEnumAttribute[])p.GetCustomAttributes(typeof(XmlEnumAttribute), false);
 
             if (attribute.Length > 0)
                 return attribute[0].Value;

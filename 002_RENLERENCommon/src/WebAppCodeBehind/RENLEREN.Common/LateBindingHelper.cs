@@ -33,7 +33,7 @@ namespace RENLEREN.Common
 
         public LateBindingHelper(object pOriginalObject)
         {
-            this.originalType = pOriginalObject.GetType();
+            this.originalType = (pOriginalObject ?? this.originalObject).GetType();
             if (pOriginalObject == null)
             {
                 this.originalObject = Activator.CreateInstance(originalType);
@@ -55,7 +55,16 @@ namespace RENLEREN.Common
         }
         public object ExecuteMethod(string pMethodName, params object[] args)
         {
-            MethodInfo methodInfo = originalType.GetMethod(pMethodName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.InvokeMethod);
+            MethodInfo methodInfo;
+            try
+            {
+                methodInfo = originalType.GetMethod(pMethodName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.InvokeMethod);
+            }
+            catch (AmbiguousMatchException)
+            {
+                // Método sobrecarregado: o binder escolhe a sobrecarga pelos argumentos
+                return originalType.InvokeMember(pMethodName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.InvokeMethod, null, originalObject, args);
+            }
             if (methodInfo == null)
                 methodInfo = originalType.GetMethod(pMethodName);
 
@@ -296,6 +305,7 @@ namespace RENLEREN.Common
         {
             string strValue = this.GetStringValue() ?? "";
 
+            regularExpression = "(?:" + regularExpression + ")";
             if (!regularExpression.StartsWith("^"))
                 regularExpression = "^" + regularExpression;
 

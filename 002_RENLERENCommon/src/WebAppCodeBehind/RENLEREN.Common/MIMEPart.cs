@@ -80,7 +80,7 @@ namespace RENLEREN.Common
             Match oMatch;
             string valueRegEx = @"(=\?(?<charset>.*?)\?(?<encoding>[A-Z])\?)?(?<value>.*?)(\?=)?";
 
-			Regex oRegEx = new Regex(@"\bContent-Type: (?<type>.*?);( charset=(?<charset>.*?)){0,1}(; format=(?<format>.*?)){0,1}\r\n", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+			Regex oRegEx = new Regex(@"\bContent-Type: (?<type>[^;\r\n]*);?( charset=(?<charset>.*?)){0,1}(; format=(?<format>.*?)){0,1}\r\n", RegexOptions.IgnoreCase | RegexOptions.Multiline);
 			oMatch = oRegEx.Match(pMIMEPart);
 			_content_type = oMatch.Groups["type"].Value;
 			_content_charset = oMatch.Groups["charset"].Value;

@@ -17,6 +17,7 @@ namespace RENLEREN.Common.Settings {
         [XmlArrayItem("Coluna")]
         public SecuritySettingsColumnCollection Colunas { get; set; }
 
+        [XmlIgnore]
         public bool Found { get; set; }
 
         public static string Path {

@@ -76,6 +76,7 @@ namespace RENLEREN.Common
         /// </returns>
         public string ValidarSchema(System.Xml.XmlNode xmlNode, string caminhoXsd)
         {
+            mensagemErro = null;
             try
             {
                 //Informa o Schema que será utilizado

@@ -37,7 +37,7 @@ namespace RENLEREN.Common.Converters
 
                 foreach (Enum e in Enum.GetValues(_enumType))
                 {
-                    if (enums.HasFlag(e))
+                    if (_isFlagEnum ? enums.HasFlag(e) : enums.Equals(e))
                     {
                         if(_isFlagEnum && indiceNone == -1)
                         {

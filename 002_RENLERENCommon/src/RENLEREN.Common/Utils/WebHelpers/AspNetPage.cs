@@ -101,10 +101,9 @@ namespace RENLEREN.Common.WebHelpers
         {
             HttpContext context = HttpContext.Current;
 
-            cssPath = cssPath.TrimStart(new char[] { '~', '/' });
-
             if (makeRelative && context != null)
             {
+                cssPath = cssPath.TrimStart(new char[] { '~', '/' });
                 cssPath = VirtualPathUtility.MakeRelative(context.Request.AppRelativeCurrentExecutionFilePath, "~/" + cssPath);
             }
 

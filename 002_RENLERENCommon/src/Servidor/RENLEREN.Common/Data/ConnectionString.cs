@@ -659,7 +659,7 @@ namespace RENLEREN.Common
 
         private string ExtractAndRemove(ref string pConnString, params string[] pNomeParam)
         {
-            Regex rk = new Regex(string.Format(@"({0})=(?<valor>[^;]*);?", string.Join("|", pNomeParam)), RegexOptions.IgnoreCase);
+            Regex rk = new Regex(string.Format(@"({0})\s*=\s*(?<valor>[^;]*);?", string.Join("|", pNomeParam)), RegexOptions.IgnoreCase);
             if (rk.Match(pConnString).Success)
             {
                 string val = rk.Match(pConnString).Groups["valor"].Value;

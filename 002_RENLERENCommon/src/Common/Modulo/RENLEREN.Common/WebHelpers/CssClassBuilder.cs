@@ -157,14 +157,21 @@ namespace RENLEREN.Common.WebHelpers
         public void Clear()
         {
             this.Name = null;
-            this.FontSize = new Unit(0);
-            this.ForeColor = Color.Empty;
-            this.BgColor1 = Color.Empty;
-            this.BgColor2 = Color.Empty;
-            this.Height = new Unit(0);
-            this.Width = new Unit(0);
+            this.FontSize = null;
+            this.ForeColor = null;
+            this.BgColor1 = null;
+            this.BgColor2 = null;
+            this.Height = null;
+            this.LineHeight = null;
+            this.Width = null;
+            this.PaddingLeft = null;
+            this.PaddingTop = null;
+            this.PaddingRight = null;
+            this.PaddingBottom = null;
             this.FontBold = false;
             this.FontItalic = false;
+            this.UseImportantDeclaration = false;
+            this._additionalStyles.Clear();
         }
     }
 }

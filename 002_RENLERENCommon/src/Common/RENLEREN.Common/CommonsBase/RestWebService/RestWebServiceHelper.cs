@@ -157,7 +157,7 @@ namespace RENLEREN.Common
 
             if (!UsePathTemplate && hasParameters)
             {
-                byte[] byteArray = Encoding.UTF8.GetBytes(enlistParameters(true));
+                byte[] byteArray = Encoding.UTF8.GetBytes(enlistParameters(false).TrimStart('?'));
                 request.ContentLength = byteArray.Length;
 
                 using (Stream postData = request.GetRequestStream())
