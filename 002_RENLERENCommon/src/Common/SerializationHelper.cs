@@ -541,11 +541,7 @@ namespace RENLEREN.Common
                         object valCN = xmlNode.Value ?? xmlNode.InnerText;
                         if (property.PropertyType.IsValueType || property.PropertyType.Equals(typeof(string)) || property.PropertyType.Name.StartsWith("Nullable") || valCN == null || property.PropertyType.Name.Equals("Byte[]"))
                         {
-                            var targetType = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
-                            if (targetType != property.PropertyType && string.Empty.Equals(valCN)) valCN = null;
-                            else if (targetType.IsEnum) valCN = Enum.Parse(targetType, (string)valCN);
-                            else if (targetType == typeof(byte[])) valCN = Convert.FromBase64String((string)valCN);
-                            else valCN = Convert.ChangeType(valCN, targetType);
+                            valCN = ConvertMergedValue(valCN, property.PropertyType);
                             if (!Object.Equals(valRX, valCN))
                                 property.SetValue(objectToMerge, valCN, null);
                         }
@@ -562,6 +558,18 @@ namespace RENLEREN.Common
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Converte o texto de um elemento do XML reintegrado para o tipo da propriedade (também Nullable, enum e byte[]).
+        /// </summary>
+        internal static object ConvertMergedValue(object value, Type propertyType)
+        {
+            var targetType = Nullable.GetUnderlyingType(propertyType) ?? propertyType;
+            if (targetType != propertyType && string.Empty.Equals(value)) return null;
+            if (targetType.IsEnum) return Enum.Parse(targetType, (string)value);
+            if (targetType == typeof(byte[])) return Convert.FromBase64String((string)value);
+            return Convert.ChangeType(value, targetType);
         }
 
         #endregion Merge

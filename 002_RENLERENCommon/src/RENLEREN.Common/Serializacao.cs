@@ -188,11 +188,7 @@ namespace RENLEREN.Common
                             if (property.PropertyType.IsValueType || property.PropertyType.Equals(typeof(string)) || property.PropertyType.Name.StartsWith("Nullable") || newValue == null || property.PropertyType.Name.Equals("Byte[]"))
                             {
                                 // reintregração de campos simples
-                                var targetType = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
-                                if (targetType != property.PropertyType && string.Empty.Equals(newValue)) newValue = null;
-                                else if (targetType.IsEnum) newValue = Enum.Parse(targetType, (string)newValue);
-                                else if (targetType == typeof(byte[])) newValue = Convert.FromBase64String((string)newValue);
-                                else newValue = Convert.ChangeType(newValue, targetType);
+                                newValue = SerializationHelper.ConvertMergedValue(newValue, property.PropertyType);
                                 if (!Equals(value, newValue))
                                 {
                                     property.SetValue(objectToMerge, newValue, null);
