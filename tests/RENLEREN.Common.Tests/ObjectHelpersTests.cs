@@ -293,7 +293,7 @@ namespace RENLEREN.Common.Tests
             File.WriteAllText(Path.Combine(dir, "001_cliente.sql"), "CREATE TABLE public.cliente (id int, nome text);\n" +
                 "ALTER TABLE public.cliente ADD COLUMN email text;\nCREATE INDEX ix_cliente_nome ON cliente (nome);\n");
             string database = TestPostgres.NewDatabase("oldscript");
-            TestPostgres.Psql(database, file: TestPostgres.RepositoryFile("002_RENLERENCommon/sql/fnc_objectoexiste.sql"));
+            TestPostgres.Psql(database, file: TestPostgres.RepositoryFile("src/RENLEREN.Common/sql/fnc_objectoexiste.sql"));
 
             FileInfo script = new DBUpgrade.ScriptFactory().CreateFromDirectory(dir);
             TestPostgres.Psql(database, file: script.FullName);

@@ -21,7 +21,7 @@ namespace RENLEREN.VoucherPublisher.Core.Tests
 
         public MoveScanFileTests()
         {
-            TestPostgres.Psql(TestPostgres.Database, file: TestPostgres.RepositoryFile("009_RENLERENVoucherPublisherService/sql/renlerenshare.sql"));
+            TestPostgres.Psql(TestPostgres.Database, file: TestPostgres.RepositoryFile("src/RENLEREN.VoucherPublisher.Service/sql/renlerenshare.sql"));
             TestPostgres.Psql(TestPostgres.Database, string.Format("DELETE FROM renlerenshare.comprovanteescaneado WHERE chaveacesso IN ('{0}', '{1}')", NFe, CTe));
             string work = TestPostgres.NewTempDirectory();
             _source = Path.Combine(work, "scan");
