@@ -24,15 +24,15 @@ namespace RENLEREN.Logging
         [SecuritySafeCritical]
         public LogManager Get()
         {
-            HttpContext _currentHttpContext = HttpContext.Current;
+            HttpContext currentHttpContext = HttpContext.Current;
 
             if (EnvironmentHelper.IsWebApplication)
             {
                 try
                 {
                     // Se a sessão estiver disponível, retorna a sessão
-                    if (_currentHttpContext?.Session != null)
-                        return (LogManager)_currentHttpContext.Session[SessionKey]
+                    if (currentHttpContext?.Session != null)
+                        return (LogManager)currentHttpContext.Session[SessionKey]
                             ?? _current
                             ?? (_current = new LogManager());
 
@@ -59,13 +59,13 @@ namespace RENLEREN.Logging
         [SecuritySafeCritical]
         public void Set(LogManager log)
         {
-            HttpContext _currentHttpContext = HttpContext.Current;
+            HttpContext currentHttpContext = HttpContext.Current;
 
             if (EnvironmentHelper.IsWebApplication)
             {
                 // Se a sessão estiver disponível, armazena a mensagem de log dentro da sessão
-                if (_currentHttpContext?.Session != null)
-                    _currentHttpContext.Session[SessionKey] = log;
+                if (currentHttpContext?.Session != null)
+                    currentHttpContext.Session[SessionKey] = log;
 
                 // Senão, armazena a mensagem de log dentro do contexto de chamada
                 else

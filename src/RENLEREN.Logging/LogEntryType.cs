@@ -3,7 +3,7 @@ using System;
 namespace RENLEREN.Logging
 {
     [Flags]
-    public enum LogEntryTypeFilter : int
+    public enum LogEntryTypeFilter
     {
         None = 0,
         All = 1,
@@ -14,7 +14,7 @@ namespace RENLEREN.Logging
         Debug = 32
     }
 
-    public enum LogEntryType : int
+    public enum LogEntryType
     {
         Sql = 0,
 

@@ -337,31 +337,31 @@ namespace RENLEREN.Logging
         /// <param name="sbDetails"></param>
         private void ParseException(Exception ex, StringBuilder sbDetails)
         {
-            Exception ex2 = ex;
+            Exception currentEx = ex;
             int index = 0;
 
-            while (ex2 != null)
+            while (currentEx != null)
             {
-                if (ex2 is AggregateException)
-                    ex2 = ((AggregateException)(ex2)).Flatten();
+                if (currentEx is AggregateException)
+                    currentEx = ((AggregateException)currentEx).Flatten();
 
                 if (index > 0)
                     sbDetails.AppendLine(GetMinorSeparator());
 
                 if (index == 0)
-                    sbDetails.AppendLine(ex2.ToString());
+                    sbDetails.AppendLine(currentEx.ToString());
 
                 sbDetails.AppendLine();
-                sbDetails.AppendLine(String.Format("[{0}]", ex2.GetType()));
+                sbDetails.AppendLine(String.Format("[{0}]", currentEx.GetType()));
                 sbDetails.AppendLine();
-                sbDetails.AppendLine("   Message:\t" + ex2.Message);
-                sbDetails.AppendLine("   Source:\t" + ex2.Source);
+                sbDetails.AppendLine("   Message:\t" + currentEx.Message);
+                sbDetails.AppendLine("   Source:\t" + currentEx.Source);
 
-                if (ex2.Data != null && ex2.Data.Count > 0)
-                    foreach (object key in ex2.Data.Keys)
-                        sbDetails.AppendLine(String.Format("   {0}:\t{1}", key, ex2.Data[key]));
+                if (currentEx.Data != null && currentEx.Data.Count > 0)
+                    foreach (object key in currentEx.Data.Keys)
+                        sbDetails.AppendLine(String.Format("   {0}:\t{1}", key, currentEx.Data[key]));
 
-                ex2 = ex2.InnerException;
+                currentEx = currentEx.InnerException;
                 index++;
             }
         }

@@ -1,6 +1,6 @@
 namespace RENLEREN.Logging
 {
-    public enum TextFileLogMode : int
+    public enum TextFileLogMode
     {
         Full = 0,
 

@@ -3,8 +3,6 @@ using System.IO;
 using System.Text;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using System.Runtime.Remoting.Messaging;
-using System.Web;
 
 namespace RENLEREN.Logging
 {
@@ -25,17 +23,13 @@ namespace RENLEREN.Logging
         {
         }
 
-        #region NewBlock01
-
         private readonly object WriteLock = new object(); 
 
         private readonly Queue<LogEntry> _entries = new Queue<LogEntry>();
 
         private readonly Encoding _encoding = Encoding.Default;
 
-        private readonly Regex rgIdentyDetails = new Regex("^(.)", RegexOptions.Multiline | RegexOptions.Compiled);
-
-        #endregion
+        private readonly Regex rgIndentDetails = new Regex("^(.)", RegexOptions.Multiline | RegexOptions.Compiled);
 
         public TextFileLogWriter(TextFileLogMode mode, Encoding encoding, bool showMessageLineBreaks)
         {
@@ -61,36 +55,36 @@ namespace RENLEREN.Logging
 
             lock (WriteLock)
             {
-            // Tenta gravar; se o diretório não existir, cria o diretório e tenta novamente
-            while (true)
-            {
-                try
+                // Tenta gravar; se o diretório não existir, cria o diretório e tenta novamente
+                while (true)
                 {
-                    // Ao gravar cria um novo arquivo caso não exista
-                    using (StreamWriter sw = new StreamWriter(FileName, true, _encoding))
+                    try
                     {
-                        // Se for a primeira vez que está escrevendo o arquivo, grava o cabeçalho
-                        if (_mode == TextFileLogMode.Full && sw.BaseStream.Length == 0)
-                            sw.WriteLine(GetHeader());
+                        // Ao gravar cria um novo arquivo caso não exista
+                        using (StreamWriter sw = new StreamWriter(FileName, true, _encoding))
+                        {
+                            // Se for a primeira vez que está escrevendo o arquivo, grava o cabeçalho
+                            if (_mode == TextFileLogMode.Full && sw.BaseStream.Length == 0)
+                                sw.WriteLine(GetHeader());
 
-                        // Grava todas as entradas pendentes
-                        while (_entries.Count > 0)
-                            sw.WriteLine(FormatEntry(_entries.Dequeue()));
+                            // Grava todas as entradas pendentes
+                            while (_entries.Count > 0)
+                                sw.WriteLine(FormatEntry(_entries.Dequeue()));
 
-                        // Fecha o arquivo
-                        sw.Close();
-                    }
-                    
-                        // Sain da rotina caso consiga gravar no diretório
+                            // Fecha o arquivo
+                            sw.Close();
+                        }
+
+                        // Sai da rotina caso consiga gravar no diretório
                         return;
                     }
-                catch (DirectoryNotFoundException)
-                {
-                    // Tenta criar o diretório caso não exista
-                    Directory.CreateDirectory(Path.GetDirectoryName(this.FileName));
+                    catch (DirectoryNotFoundException)
+                    {
+                        // Tenta criar o diretório caso não exista
+                        Directory.CreateDirectory(Path.GetDirectoryName(this.FileName));
+                    }
                 }
             }
-        }
         }
 
         protected virtual string FormatEntry(LogEntry entry)
@@ -140,7 +134,7 @@ namespace RENLEREN.Logging
                 if (!string.IsNullOrEmpty(entry.Details))
                 {
                     sbMessage.Append("\r\n");
-                    sbMessage.Append(rgIdentyDetails.Replace(entry.Details.Trim(new[] { ' ', '\t', '\r', '\n' }), "    $1"));
+                    sbMessage.Append(rgIndentDetails.Replace(entry.Details.Trim(new[] { ' ', '\t', '\r', '\n' }), "    $1"));
                     sbMessage.Append("\r\n");
                 }
 
@@ -148,7 +142,7 @@ namespace RENLEREN.Logging
                 if (entry.AddStackTrace == true || (entry.AddStackTrace == null && entry.Type == LogEntryType.Error && (entry.Details == null || !entry.Details.Contains(entry.StackTrace))))
                 {
                     sbMessage.Append("\r\n");
-                    sbMessage.Append(rgIdentyDetails.Replace(entry.StackTrace.Trim(new[] { ' ', '\t', '\r', '\n' }), "    $1"));
+                    sbMessage.Append(rgIndentDetails.Replace(entry.StackTrace.Trim(new[] { ' ', '\t', '\r', '\n' }), "    $1"));
                     sbMessage.Append("\r\n");
                 }
             }

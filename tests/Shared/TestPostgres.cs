@@ -25,7 +25,7 @@ namespace RENLEREN.Tests
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void RunAsAProgram()
         {
-            foreach (string field in new[] { "RENLEREN.Logging.EnvironmentHelper, RENLEREN.Logging:_isWebApplicationp", "RENLEREN.Common.Ambiente, RENLEREN.Common:_isAspNetApp" })
+            foreach (string field in new[] { "RENLEREN.Logging.EnvironmentHelper, RENLEREN.Logging:_isWebApplication", "RENLEREN.Common.Ambiente, RENLEREN.Common:_isAspNetApp" })
             {
                 Type type = Type.GetType(field.Split(':')[0]);
                 if (type != null)
