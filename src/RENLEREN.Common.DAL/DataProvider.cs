@@ -615,17 +615,17 @@ namespace RENLEREN.Common.DAL
 
         private void OnSqlCommandSuccess(string sqlCommand, TimeSpan elapsedTime)
         {
-            var IsLongCommand   = sqlCommand.Count("\n") > 10;
-            var sqlCommand2     = SqlHelper.RemoveComments(ConnectionContext.Sgbd, sqlCommand).Trim(' ', '\r', '\n', '\t');
-            var sqlTypeDesc     = sqlCommand2.ToUpper().StartsWith("SELECT") ? "SELECT" : 
-                                    sqlCommand2.ToUpper().StartsWith("DELETE") ? "DELETE" : 
-                                    sqlCommand2.ToUpper().StartsWith("UPDATE") ? "UPDATE" : 
-                                    sqlCommand2.ToUpper().StartsWith("INSERT") ? "INSERT" : "SCRIPT";
+            var isLongCommand      = sqlCommand.Count("\n") > 10;
+            var sqlWithoutComments = SqlHelper.RemoveComments(ConnectionContext.Sgbd, sqlCommand).Trim(' ', '\r', '\n', '\t');
+            var sqlTypeDesc        = sqlWithoutComments.ToUpper().StartsWith("SELECT") ? "SELECT" : 
+                                       sqlWithoutComments.ToUpper().StartsWith("DELETE") ? "DELETE" : 
+                                       sqlWithoutComments.ToUpper().StartsWith("UPDATE") ? "UPDATE" : 
+                                       sqlWithoutComments.ToUpper().StartsWith("INSERT") ? "INSERT" : "SCRIPT";
 
-            if (!IsLongCommand)
+            if (!isLongCommand)
             {
-                sqlCommand2 = sqlCommand2.Replace("\r", "").Replace("\n", " ");
-                ConnectionContext.Log.AddEntry(LogEntryType.Sql, sqlCommand2, category: sqlTypeDesc, elapsedTime: elapsedTime);
+                sqlWithoutComments = sqlWithoutComments.Replace("\r", "").Replace("\n", " ");
+                ConnectionContext.Log.AddEntry(LogEntryType.Sql, sqlWithoutComments, category: sqlTypeDesc, elapsedTime: elapsedTime);
             }
             else
             {
@@ -639,7 +639,7 @@ namespace RENLEREN.Common.DAL
             if (elapsedTime > TimeSpan.FromSeconds(1))
             {
                 ConnectionContext.Log.AddWarn("Comando SQL com baixa performance. Tempo de execução: " + elapsedTime.Pretty() + "."
-                                            , details: IsLongCommand ? sqlCommand : sqlCommand2);
+                                            , details: isLongCommand ? sqlCommand : sqlWithoutComments);
             }
 
             var args = new SqlCommandCompleteEventArgs(ConnectionContext, sqlCommand, elapsedTime);
