@@ -22,7 +22,7 @@ namespace RENLEREN.Common {
         private const string AspNetNamespace = "ASP";
 
         private static string _appName;
-        private static string appDirectory;
+        private static string _appDirectory;
         private static string _commonTempDirectory;
 
         private static bool? _isAspNetApp;
@@ -36,25 +36,25 @@ namespace RENLEREN.Common {
         /// <summary>Name of application</summary>
         public static string AppName { 
             get {
-                string text = null;
+                string name = null;
                 if (Ambiente.IsAspNetApp && Ambiente.CurrentWebSession != null) {
-                    text = (string)Ambiente.CurrentWebSession["appFriendlyName"];
+                    name = (string)Ambiente.CurrentWebSession["appFriendlyName"];
                 } else {
-                    text = Ambiente._appName;
+                    name = Ambiente._appName;
                 }
 
-                if (string.IsNullOrWhiteSpace(text)) {
+                if (string.IsNullOrWhiteSpace(name)) {
                     Assembly applicationAssembly = Ambiente.GetApplicationAssembly();
                     if (applicationAssembly != null) 
                         Ambiente._appName = applicationAssembly.GetName().Name; 
                     else Ambiente._appName = "[Unknown]"; 
                 }
 
-                return string.IsNullOrWhiteSpace(text) ? Ambiente._appName : text;
+                return string.IsNullOrWhiteSpace(name) ? Ambiente._appName : name;
             }
             set {
                 if (Ambiente.IsAspNetApp && Ambiente.CurrentWebSession != null) {
-                    Ambiente.CurrentWebSession["appFriendlyName"] = (object)value;
+                    Ambiente.CurrentWebSession["appFriendlyName"] = value;
                     return;
                 }
                 Ambiente._appName = value;
@@ -71,21 +71,18 @@ namespace RENLEREN.Common {
 
         public static string AppDirectory { 
             get {
-                string text = Ambiente.appDirectory;
+                string directory = Ambiente._appDirectory;
                 if (Ambiente.IsAspNetApp) {
                     if (HttpContext.Current?.Server == null)
-                        text = HostingEnvironment.ApplicationPhysicalPath;
+                        directory = HostingEnvironment.ApplicationPhysicalPath;
                     else {
-                        text = HttpContext.Current.Server.MapPath("~/");
+                        directory = HttpContext.Current.Server.MapPath("~/");
                     }
-                } else if (string.IsNullOrEmpty(Ambiente.appDirectory)) text = Ambiente.BinDirectory.FullName; 
+                } else if (string.IsNullOrEmpty(Ambiente._appDirectory)) directory = Ambiente.BinDirectory.FullName; 
 
-                return text;
+                return directory;
             }
-            set {
-                if (value != null) Ambiente.appDirectory = value;
-                else Ambiente.appDirectory = null;
-            }
+            set { Ambiente._appDirectory = value; }
         }
 
         public static DirectoryInfo BinDirectory {
@@ -95,9 +92,9 @@ namespace RENLEREN.Common {
         public static string GetAssemblyDirectory(Assembly assembly) {
             string path = null;
             try {
-                path = new Uri(Path.GetDirectoryName(assembly.CodeBase).ToString()).LocalPath;
-            } catch (UriFormatException ex) {
-                path = new Uri(Path.GetDirectoryName(assembly.Location).ToString()).LocalPath;
+                path = new Uri(Path.GetDirectoryName(assembly.CodeBase)).LocalPath;
+            } catch (UriFormatException) {
+                path = new Uri(Path.GetDirectoryName(assembly.Location)).LocalPath;
             }
             return path;
         }
@@ -221,9 +218,9 @@ namespace RENLEREN.Common {
 
         public static string GetIPAddress() {
             string ip = null;
-            foreach (IPAddress network_ip in System.Net.Dns.GetHostEntry(Dns.GetHostName()).AddressList) {
-                if (network_ip.AddressFamily == AddressFamily.InterNetwork) {
-                    ip = network_ip.ToString();
+            foreach (IPAddress address in System.Net.Dns.GetHostEntry(Dns.GetHostName()).AddressList) {
+                if (address.AddressFamily == AddressFamily.InterNetwork) {
+                    ip = address.ToString();
                 }
             }
             return ip;
@@ -242,8 +239,6 @@ namespace RENLEREN.Common {
                         orderby x.NetworkInterfaceType == NetworkInterfaceType.Ethernet ? 1 : 2, x.OperationalStatus == OperationalStatus.Up ? 1 : 2
                         select x) {
 
-                    var networkIp = networkInterface.GetIPProperties();
-
                     //add MAC adress
                     address.Add(networkInterface.GetPhysicalAddress().ToString());
                 }
@@ -256,15 +251,15 @@ namespace RENLEREN.Common {
         public static string GetMACAddressFromWMI() {
             var mc = new ManagementObjectSearcher("Win32_NetworkAdapterConfiguration");
             var moc = mc.Get();
-            string MACAddress = string.Empty;
+            string macAddress = string.Empty;
             foreach (var mo in moc) {
-                if (MACAddress == string.Empty) {
-                    MACAddress = Convert.ToString(mo["MacAddress"]);
+                if (macAddress == string.Empty) {
+                    macAddress = Convert.ToString(mo["MacAddress"]);
                 }
                 mo.Dispose();
             }
-            MACAddress = MACAddress.Replace(":", "");
-            return MACAddress;
+            macAddress = macAddress.Replace(":", "");
+            return macAddress;
         }
         #endregion
 
@@ -318,14 +313,13 @@ namespace RENLEREN.Common {
         public static Assembly GetInitialAssembly() {
             var trace = new StackTrace();
             Func<StackFrame, Assembly> selector = (f) => f.GetMethod().ReflectedType.Assembly;
-            var q = trace.GetFrames().Select(selector).Distinct().Last();
-            return q;
+            return trace.GetFrames().Select(selector).Distinct().Last();
         }
 
         public static System.Web.SessionState.HttpSessionState CurrentWebSession {
             get {
                 if (IsAspNetApp) {
-                    return (_session == null ? HttpContext.Current.Session : (_session));
+                    return _session ?? HttpContext.Current.Session;
                 } else {
                     return null;
                 }

@@ -181,10 +181,10 @@ namespace RENLEREN.Common
         /// <remarks>
         /// As propriedades ConnectionString, DbConnection e ProviderName serao definidas de acordo com os parametros passados.
         /// </remarks>
-        public ConnectionContext(string providerName, DbConnection dbConenction)
+        public ConnectionContext(string providerName, DbConnection dbConnection)
         {
-            _connectionString = dbConenction.ConnectionString;
-            DbConnection = dbConenction;
+            _connectionString = dbConnection.ConnectionString;
+            DbConnection = dbConnection;
             ProviderName = providerName;
         }
 
@@ -344,7 +344,7 @@ namespace RENLEREN.Common
         public string ExtractDataBaseFromConnectionString()
         {
             ConnectionString dbConn = new ConnectionString(ProviderName, _connectionString);
-            return (dbConn.NomeBanco);
+            return dbConn.NomeBanco;
         }
 
         /// <summary>

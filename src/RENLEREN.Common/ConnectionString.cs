@@ -122,7 +122,7 @@ namespace RENLEREN.Common
 
                 case DotNetDataProvider.CoreLab_PostgreSql:
                 case DotNetDataProvider.Devart_Data_PostgreSql:
-                    DesmontaConnDeviartPgSql(pConnectionString);
+                    DesmontaConnDevartPgSql(pConnectionString);
                     break;
 
                 case DotNetDataProvider.MySql_Data_MySqlClient:
@@ -234,7 +234,7 @@ namespace RENLEREN.Common
                     break;
                 case DotNetDataProvider.CoreLab_PostgreSql:
                 case DotNetDataProvider.Devart_Data_PostgreSql:
-                    str = ConnDeviartPgSql();
+                    str = ConnDevartPgSql();
                     break;
 
                 case DotNetDataProvider.Npgsql:
@@ -296,7 +296,7 @@ namespace RENLEREN.Common
 
 
         #region Método de montagem da Connection String para cada tipo de provider suportado.
-        private string ConnDeviartPgSql()
+        private string ConnDevartPgSql()
         {
             DbConnectionStringBuilder stringBuilder = new DbConnectionStringBuilder();
             stringBuilder.Add("User Id", Usuario);
@@ -486,7 +486,7 @@ namespace RENLEREN.Common
 
         #region Método de montagem e desmontagem da Connection String para cada tipo de provider suportado.
 
-        private void DesmontaConnDeviartPgSql(string pConnString)
+        private void DesmontaConnDevartPgSql(string pConnString)
         {
             this.Usuario = this.ExtractAndRemove(ref pConnString, "user", "user id");
             this.Senha = this.ExtractAndRemove(ref pConnString, "password", "pwd");

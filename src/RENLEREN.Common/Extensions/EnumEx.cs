@@ -68,12 +68,12 @@ namespace RENLEREN.Common
             var attributes = (EnumDataAttribute[])fi.GetCustomAttributes(typeof(EnumDataAttribute), false);
 
             if (attributes.Length > 0)
-                return attributes[0].Description.ToString();
+                return attributes[0].Description;
             else
             {
-                var attributes2 = (DescriptionAttribute[])fi.GetCustomAttributes(typeof(DescriptionAttribute), false);
-                if (attributes2.Length > 0)
-                    return attributes2[0].Description;
+                var descriptionAttributes = (DescriptionAttribute[])fi.GetCustomAttributes(typeof(DescriptionAttribute), false);
+                if (descriptionAttributes.Length > 0)
+                    return descriptionAttributes[0].Description;
                 else
                 {
                     try

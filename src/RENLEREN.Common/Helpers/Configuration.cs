@@ -99,10 +99,10 @@ namespace RENLEREN.Common.Helpers
                         bool rowExiste = false;
 
                         for (int j = 0; j < table.Rows.Count; j++) {
-                            var row2 = table.Rows[j];
-                            if (row2["name"].ToString() == name) {
+                            var existingRow = table.Rows[j];
+                            if (existingRow["name"].ToString() == name) {
                                 if (overwrite) {
-                                    providerRow = row2;
+                                    providerRow = existingRow;
                                     break;
                                 }
                                 else {

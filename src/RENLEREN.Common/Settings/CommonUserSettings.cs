@@ -59,8 +59,7 @@ namespace RENLEREN.Common.Settings {
         [ReadOnly(true)]
         public static string Path {
             get {
-                string base1 = Ambiente.CommonAppDataDirectory;
-                return System.IO.Path.Combine(base1, FileName);
+                return System.IO.Path.Combine(Ambiente.CommonAppDataDirectory, FileName);
             }
         }
 
