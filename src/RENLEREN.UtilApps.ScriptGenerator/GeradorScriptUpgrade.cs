@@ -95,7 +95,7 @@ namespace RENLEREN.UtilApps.ScriptGenerator
 
             SaveSettings();
 
-            var f = new ScriptFactory() { IncludeSubDirectories = chkSubDir.Checked };
+            var factory = new ScriptFactory() { IncludeSubDirectories = chkSubDir.Checked };
 
             try
             {
@@ -112,11 +112,11 @@ namespace RENLEREN.UtilApps.ScriptGenerator
                     FileInfo info;
                     if (radUsarArquvo.Checked)
                     {
-                        info = f.CreateFromFile(txtOrigem.Text);
+                        info = factory.CreateFromFile(txtOrigem.Text);
                     }
                     else
                     {
-                        info = f.CreateFromDirectory(txtOrigem.Text,
+                        info = factory.CreateFromDirectory(txtOrigem.Text,
                             GetEncoding());
                     }
                     info.OpenForUser();
@@ -135,9 +135,8 @@ namespace RENLEREN.UtilApps.ScriptGenerator
             {
                 return null;
             }
-            bool chk = chkSubDir.Checked;
             string[] files = IOHelper.EnumerateFiles(txtOrigem.Text,
-                chk).ToArray();
+                chkSubDir.Checked).ToArray();
             string destFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".sql");
             using (var sw = new StreamWriter(destFile))
             {

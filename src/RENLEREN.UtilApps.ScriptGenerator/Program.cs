@@ -14,7 +14,6 @@ namespace RENLEREN.UtilApps.ScriptGenerator
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            #region "Alteração para suporte as configurações"
             var settingsFolder = Path.Combine(Environment.GetFolderPath(
               Environment.SpecialFolder.ApplicationData),
               "RENLEREN", "ScriptGenerator");
@@ -22,7 +21,6 @@ namespace RENLEREN.UtilApps.ScriptGenerator
             Settings.FileName = Path.Combine(settingsFolder,
                 "settings.xml");
             Settings.Load();
-            #endregion
             Application.Run(new GeradorScriptUpgrade());
         }
     }

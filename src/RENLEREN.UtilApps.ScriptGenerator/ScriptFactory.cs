@@ -55,10 +55,10 @@ namespace RENLEREN.UtilApps.ScriptGenerator
 			return CreateFromUnpreparedScript(fileContent, Path.GetDirectoryName(filePath));
 		}
 
-		public FileInfo CreateFromDirectory(string diretoryPath, Encoding sourceEncoding)
+		public FileInfo CreateFromDirectory(string directoryPath, Encoding sourceEncoding)
 		{
 			StringBuilder sb = new StringBuilder();
-			foreach (string fileName in IOHelper.EnumerateFiles(diretoryPath, IncludeSubDirectories))
+			foreach (string fileName in IOHelper.EnumerateFiles(directoryPath, IncludeSubDirectories))
 			{
 				if (Regex.IsMatch(fileName, @"\.(sql|psql)$"))
 				{
@@ -70,7 +70,7 @@ namespace RENLEREN.UtilApps.ScriptGenerator
 					fileNames.Add(Path.GetFileName(fileName));
 				}
 			}
-			return CreateFromUnpreparedScript(sb.ToString(), diretoryPath);
+			return CreateFromUnpreparedScript(sb.ToString(), directoryPath);
 		}
 
 		public FileInfo CreateFromUnpreparedScript(string script, string directory)
@@ -124,7 +124,7 @@ namespace RENLEREN.UtilApps.ScriptGenerator
 			using (StreamWriter writeTmp = new StreamWriter(newScriptFilePath))
 			{
 				writeTmp.Write(Resources.fnc_objectexists);
-				writeTmp.Write(CreateUpdadeScript(newScriptQueue));
+				writeTmp.Write(CreateUpgradeScript(newScriptQueue));
 				writeTmp.Write("DROP FUNCTION public." + FNC_OBJECT_EXISTS + "(pctipo text, pcnometabela text, pcnomeobjeto text);");
 				writeTmp.Close();
 			}
@@ -143,7 +143,7 @@ namespace RENLEREN.UtilApps.ScriptGenerator
 			return match.Value.Replace("#ASCII(59)", ";").Replace("#ASCII(45)", "-").Replace("#ASCII(47)", "/").Replace("#ASCII(42)", "*");
 		}
 
-		private string CreateUpdadeScript(List<string> newScriptQueue)
+		private string CreateUpgradeScript(List<string> newScriptQueue)
 		{
 			sbUpgradeScript = new StringBuilder();
 			sbUpgradeScript.AppendLine("/*********************************************************************************");
@@ -363,7 +363,7 @@ namespace RENLEREN.UtilApps.ScriptGenerator
 
 			StringBuilder sb = new StringBuilder();
 			sb.AppendLineFormat("IF NOT public." + FNC_OBJECT_EXISTS + "('TABLE', '{0}.{1}', '') THEN", schemaToUse, match.Groups["tabela"].Value);
-			sb.AppendLineFormat("{0};", IdentCode(scriptPart, 1));
+			sb.AppendLineFormat("{0};", IndentCode(scriptPart, 1));
 			sb.AppendLine("END IF;");
 			return sb.ToString();
 		}
@@ -375,7 +375,7 @@ namespace RENLEREN.UtilApps.ScriptGenerator
 
 			StringBuilder sb = new StringBuilder();
 			sb.AppendLineFormat("IF public." + FNC_OBJECT_EXISTS + "('TABLE', '{0}.{1}', '') THEN", schemaToUse, match.Groups["tabela"].Value);
-			sb.AppendLineFormat("{0};", IdentCode(scriptPart, 1));
+			sb.AppendLineFormat("{0};", IndentCode(scriptPart, 1));
 			sb.AppendLine("END IF;");
 			return sb.ToString();
 		}
@@ -387,7 +387,7 @@ namespace RENLEREN.UtilApps.ScriptGenerator
 
 			StringBuilder sb = new StringBuilder();
 			sb.AppendLineFormat("IF public." + FNC_OBJECT_EXISTS + "('TABLE', '{0}.{1}', '') THEN", schemaToUse, match.Groups["tabela"].Value);
-			sb.AppendLineFormat("{0};", IdentCode(scriptPart, 1));
+			sb.AppendLineFormat("{0};", IndentCode(scriptPart, 1));
 			sb.AppendLine("END IF;");
 			return sb.ToString();
 		}
@@ -432,7 +432,7 @@ namespace RENLEREN.UtilApps.ScriptGenerator
 		{
 			StringBuilder sb = new StringBuilder();
 			sb.AppendLine("BEGIN");
-			sb.AppendLine(IdentCode(scriptPart, 1) + ";");
+			sb.AppendLine(IndentCode(scriptPart, 1) + ";");
 			sb.AppendLine("EXCEPTION");
 			sb.AppendLine("	WHEN unique_violation OR undefined_column THEN");
 			sb.AppendLine("		RAISE INFO '%', SQLERRM;");
@@ -444,7 +444,7 @@ namespace RENLEREN.UtilApps.ScriptGenerator
 		{
 			StringBuilder sb = new StringBuilder();
 			sb.AppendLine("BEGIN");
-			sb.AppendLine(IdentCode(scriptPart, 1) + ";");
+			sb.AppendLine(IndentCode(scriptPart, 1) + ";");
 			sb.AppendLine("EXCEPTION");
 			sb.AppendLine("	WHEN unique_violation OR undefined_column THEN");
 			sb.AppendLine("		RAISE INFO '%', SQLERRM;");
@@ -456,7 +456,7 @@ namespace RENLEREN.UtilApps.ScriptGenerator
 		{
 			StringBuilder sb = new StringBuilder();
 			sb.AppendLine("BEGIN");
-			sb.AppendLine(IdentCode(scriptPart, 1) + ";");
+			sb.AppendLine(IndentCode(scriptPart, 1) + ";");
 			sb.AppendLine("EXCEPTION");
 			sb.AppendLine("	WHEN undefined_column OR foreign_key_violation THEN");
 			sb.AppendLine("		RAISE INFO '%', SQLERRM;");
@@ -543,7 +543,6 @@ namespace RENLEREN.UtilApps.ScriptGenerator
 		{
 			Match match = rgRenameConstraint.Match(scriptPart);
 			string schemaToUse = SchemaToUse(match.Groups["schema"].Value);
-			string novonome = match.Groups["novonome"].Value;
 
 			StringBuilder sb = new StringBuilder();
 			sb.AppendLineFormat("IF SUBSTRING(version() FROM 'PostgreSQL ([0-9]+[.][0-9]+)')::NUMERIC >= 9.2 AND public." + FNC_OBJECT_EXISTS + "('TABLE', '{0}.{1}', '') THEN", schemaToUse, match.Groups["tabela"].Value);
@@ -568,7 +567,7 @@ namespace RENLEREN.UtilApps.ScriptGenerator
 			return sb.ToString();
 
 		}
-		private string IdentCode(string scriptPart, int level)
+		private string IndentCode(string scriptPart, int level)
 		{
 			return Regex.Replace(scriptPart, @"^(?=(?:[^']*'[^']*')*[^']*\z)(.)", new string('\t', level) + "$1", RegexOptions.Multiline);
 		}
