@@ -7,8 +7,8 @@ namespace RENLEREN.Common
 {
     public class EventLogHelper
     {
-        static string defaulLogName = "RENLEREN";
-        static string defaulLogSource = Regex.Replace(AppDomain.CurrentDomain.FriendlyName, @"\.exe$", "", RegexOptions.IgnoreCase);
+        static string defaultLogName = "RENLEREN";
+        static string defaultLogSource = Regex.Replace(AppDomain.CurrentDomain.FriendlyName, @"\.exe$", "", RegexOptions.IgnoreCase);
 
         public string LogName { get; set; }
         public string LogSource { get; set; }
@@ -18,8 +18,8 @@ namespace RENLEREN.Common
         /// </summary>
         public EventLogHelper()
         {
-            LogName = defaulLogName;
-            LogSource = defaulLogSource;
+            LogName = defaultLogName;
+            LogSource = defaultLogSource;
         }
 
         /// <summary>
@@ -28,7 +28,7 @@ namespace RENLEREN.Common
         /// <param name="logSource">Nome do LogSource</param>
         public EventLogHelper(string logSource)
         {
-            LogName = defaulLogName;
+            LogName = defaultLogName;
             LogSource = logSource;
         }
 
@@ -61,7 +61,7 @@ namespace RENLEREN.Common
         /// <param name="entryType">Tipo de entrada do log</param>
         public static void WriteLogUsingAppName(string message, EventLogEntryType entryType)
         {
-            WriteLog(defaulLogName, defaulLogSource, message, entryType);
+            WriteLog(defaultLogName, defaultLogSource, message, entryType);
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace RENLEREN.Common
         /// <param name="entryType">Tipo de entrada do log</param>
         public static void WriteLog(string logSource, string message, EventLogEntryType entryType)
         {
-            WriteLog(defaulLogName, logSource, message, entryType);
+            WriteLog(defaultLogName, logSource, message, entryType);
         }
 
         /// <summary>

@@ -245,27 +245,27 @@ namespace RENLEREN.Common
             return result;
         }
 
-        public GenericResult DeleteDirectory(string remoteDiretory)
+        public GenericResult DeleteDirectory(string remoteDirectory)
         {
             var result = new GenericResult();
 
-            var children = GetChildrens(remoteDiretory);
+            var children = GetChildrens(remoteDirectory);
 
             foreach(var item in children)
             {
                 if (item.IsDirectory)
                 {
-                    DeleteDirectory(FtpPathCombine(remoteDiretory, item.Name));
+                    DeleteDirectory(FtpPathCombine(remoteDirectory, item.Name));
                 }
                 else if (item.IsNormalFile)
                 {
-                    DeleteFile(FtpPathCombine(remoteDiretory, item.Name));
+                    DeleteFile(FtpPathCombine(remoteDirectory, item.Name));
                 }
             }
 
             try
             {
-                var request = (FtpWebRequest)WebRequest.Create(new Uri(this.ParseAbsoluteOrRelativeURL(remoteDiretory)));
+                var request = (FtpWebRequest)WebRequest.Create(new Uri(this.ParseAbsoluteOrRelativeURL(remoteDirectory)));
                 request.Method = WebRequestMethods.Ftp.RemoveDirectory;
                 request.Credentials = new NetworkCredential(this.UserName, this.Password);
                 request.KeepAlive = false;

@@ -235,7 +235,7 @@ namespace RENLEREN.Common
         {
         }
 
-        public PropertyRelevantInfo(object typeToExtactValues, PropertyInfo propertyInfo)
+        public PropertyRelevantInfo(object typeToExtractValues, PropertyInfo propertyInfo)
         {
             Type valueType = propertyInfo.PropertyType;
 
@@ -244,7 +244,7 @@ namespace RENLEREN.Common
                 this.Attributes.Add(attr);
             }
 
-            this.Value = propertyInfo.GetValue(typeToExtactValues, null);
+            this.Value = propertyInfo.GetValue(typeToExtractValues, null);
 
             if (valueType != null && this.Value != null)
                 valueType = this.Value.GetType();
@@ -341,9 +341,9 @@ namespace RENLEREN.Common
             return clearedSourceString.Length == totalDigits;
         }
 
-        public bool IsEvaluated(bool emptyAsNotEvalueted = false)
+        public bool IsEvaluated(bool emptyAsNotEvaluated = false)
         {
-            if (!this.IsComplexType && emptyAsNotEvalueted)
+            if (!this.IsComplexType && emptyAsNotEvaluated)
                 return Convert.ToString(this.Value) == string.Empty ? false : true;
             else
                 return this.Value != null;

@@ -284,9 +284,9 @@ namespace RENLEREN.Common
         {
             if (namespaces == null) namespaces = new Dictionary<string, string>() { { "", "" } };
 
-            var namepacesSerializer = new XmlSerializerNamespaces();
+            var namespacesSerializer = new XmlSerializerNamespaces();
             foreach (var key in namespaces.Keys)
-                namepacesSerializer.Add((string)key, namespaces[key]?.ToString());
+                namespacesSerializer.Add((string)key, namespaces[key]?.ToString());
 
             var xmlWriterSettings = new XmlWriterSettings()
             {
@@ -298,7 +298,7 @@ namespace RENLEREN.Common
                 CheckCharacters = false
             };
 
-            return XmlSerialize(instance, xmlWriterSettings, namepacesSerializer);
+            return XmlSerialize(instance, xmlWriterSettings, namespacesSerializer);
         }
 
         /// <summary>
@@ -319,16 +319,16 @@ namespace RENLEREN.Common
 
             using (MemoryStream ms = new MemoryStream())
             {
-                using (XmlWriter xmlWritter = XmlWriter.Create(ms, xmlWriterSettings))
+                using (XmlWriter xmlWriter = XmlWriter.Create(ms, xmlWriterSettings))
                 {
-                    xs.Serialize(xmlWritter, instance, namespaces);
+                    xs.Serialize(xmlWriter, instance, namespaces);
 
-                    xmlWritter.Flush();
+                    xmlWriter.Flush();
                     ms.Flush();
                     ms.Position = 0;
 
                     result = xmlWriterSettings.Encoding.GetString(ms.ToArray());
-                    xmlWritter.Close();
+                    xmlWriter.Close();
                 }
             }
 
@@ -789,16 +789,16 @@ namespace RENLEREN.Common
                 httpsBindingElement.MaxReceivedMessageSize = int.MaxValue;
             }
 
-            var customeBinding = new CustomBinding(new BindingElement[] { textBindingElement, httpsBindingElement });
-            customeBinding.Name = "customBinding1";
+            var customBinding = new CustomBinding(new BindingElement[] { textBindingElement, httpsBindingElement });
+            customBinding.Name = "customBinding1";
 
             if (options.HasFlag(HttpBindingOptions.UseMaxTimeOut))
             {
-                customeBinding.SendTimeout = new TimeSpan(0, 10, 0);
-                customeBinding.ReceiveTimeout = new TimeSpan(0, 10, 0);
+                customBinding.SendTimeout = new TimeSpan(0, 10, 0);
+                customBinding.ReceiveTimeout = new TimeSpan(0, 10, 0);
             }
 
-            return customeBinding;
+            return customBinding;
         }
 
         private static void ConfigureBinding(System.ServiceModel.Channels.Binding bind, HttpBindingOptions options)

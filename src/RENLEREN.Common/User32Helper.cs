@@ -14,13 +14,12 @@ namespace RENLEREN.Common
         public static string GetActiveWindowTitle()
         {
             const int nChars = 256;
-            IntPtr handle = IntPtr.Zero;
-            System.Text.StringBuilder Buff = new System.Text.StringBuilder(nChars);
-            handle = GetForegroundWindow();
+            System.Text.StringBuilder buffer = new System.Text.StringBuilder(nChars);
+            IntPtr handle = GetForegroundWindow();
 
-            if (GetWindowText(handle, Buff, nChars) > 0)
+            if (GetWindowText(handle, buffer, nChars) > 0)
             {
-                return Buff.ToString();
+                return buffer.ToString();
             }
             return null;
         }

@@ -17,11 +17,11 @@ namespace RENLEREN.Common.DBUpgrade {
             return CreateFromUnpreparedScript(scriptCode, Path.GetDirectoryName(filePath));
         }
 
-        public FileInfo CreateFromDirectory(String diretoryPath) {
+        public FileInfo CreateFromDirectory(String directoryPath) {
 
             // Listar Arquivo
             StringBuilder sb = new StringBuilder();
-            foreach (var spath in Directory.GetFiles(diretoryPath).OrderBy(x => x, StringComparer.OrdinalIgnoreCase)) {
+            foreach (var spath in Directory.GetFiles(directoryPath).OrderBy(x => x, StringComparer.OrdinalIgnoreCase)) {
                 if (Regex.IsMatch(spath, @"\.(sql|psql)$") && !Path.GetFileName(spath).StartsWith("upgrade-script_")) {
                     var scriptText = FileHelper.ReadTextFile(spath, Encoding.Default).Conteudo;
                     var cleanScriptText = CleanScript(scriptText, false);
@@ -33,7 +33,7 @@ namespace RENLEREN.Common.DBUpgrade {
                     fileNames.Add(Path.GetFileName(spath));
                 }
             }
-            return CreateFromUnpreparedScript(sb.ToString(), diretoryPath);
+            return CreateFromUnpreparedScript(sb.ToString(), directoryPath);
         }
 
         Regex rgCreateSchema = new Regex(@"^CREATE\s+SCHEMA\s+(?<schema>[\w\d_]+?)\b", RegexOptions.Singleline | RegexOptions.IgnoreCase);
@@ -106,7 +106,7 @@ namespace RENLEREN.Common.DBUpgrade {
             string newScriptFilePath = Path.Combine(directory, String.Format("upgrade-script_{0}.sql", DateTime.Now.ToString("yyyyMMddHHmm")));
 
             using (var sw = new StreamWriter(newScriptFilePath)) {
-                sw.Write(CreateUpdadeScript(newScriptQueue));
+                sw.Write(CreateUpgradeScript(newScriptQueue));
                 sw.Close();
             }
             return new FileInfo(newScriptFilePath);
@@ -120,7 +120,7 @@ namespace RENLEREN.Common.DBUpgrade {
             return match.Value.Replace("#ASCII(59)", ";");
         }
 
-        private string CreateUpdadeScript(List<string> newScriptQueue) {
+        private string CreateUpgradeScript(List<string> newScriptQueue) {
             sbUpgradeScript = new StringBuilder();
             sbUpgradeScript.AppendLine("/*********************************************************************************");
             sbUpgradeScript.AppendLine("*                       Script de Atualização RENLEREN WecDB                      *");
@@ -340,7 +340,7 @@ namespace RENLEREN.Common.DBUpgrade {
             var bld = new StringBuilder();
             string schemaToUse = SchemaToUse(rResult.Groups["schema"].Value);
             bld.AppendLineFormat(@"IF NOT public.fnc_objectoexiste('TABLE', '{0}.{1}', '') THEN", schemaToUse, rResult.Groups["tabela"].Value);
-            bld.AppendLineFormat(@"{0};", IdentCode(scriptPart,1));
+            bld.AppendLineFormat(@"{0};", IndentCode(scriptPart,1));
             bld.AppendLine(@"END IF;");
             return bld.ToString();
         }
@@ -350,7 +350,7 @@ namespace RENLEREN.Common.DBUpgrade {
             var bld = new StringBuilder();
             string schemaToUse = SchemaToUse(rResult.Groups["schema"].Value);
             bld.AppendLineFormat(@"IF public.fnc_objectoexiste('TABLE', '{0}.{1}', '') THEN", schemaToUse, rResult.Groups["tabela"].Value);
-            bld.AppendLineFormat(@"{0};", IdentCode(scriptPart, 1));
+            bld.AppendLineFormat(@"{0};", IndentCode(scriptPart, 1));
             bld.AppendLine(@"END IF;");
             return bld.ToString();
         }
@@ -394,7 +394,7 @@ namespace RENLEREN.Common.DBUpgrade {
         private string Insert(string scriptPart) {
             var bld = new StringBuilder();
             bld.AppendLine(@"BEGIN");
-            bld.AppendLine(IdentCode(scriptPart,1) + ";");
+            bld.AppendLine(IndentCode(scriptPart,1) + ";");
             bld.AppendLine(@"EXCEPTION");
             bld.AppendLine(@"	WHEN unique_violation THEN");
             bld.AppendLine(@"		RAISE INFO '%', SQLERRM;");
@@ -405,7 +405,7 @@ namespace RENLEREN.Common.DBUpgrade {
         private string Update(string scriptPart) {
             var bld = new StringBuilder();
             bld.AppendLine(@"BEGIN");
-            bld.AppendLine(IdentCode(scriptPart, 1) + ";");
+            bld.AppendLine(IndentCode(scriptPart, 1) + ";");
             bld.AppendLine(@"EXCEPTION");
             bld.AppendLine(@"	WHEN unique_violation THEN");
             bld.AppendLine(@"		RAISE INFO '%', SQLERRM;");
@@ -480,7 +480,6 @@ namespace RENLEREN.Common.DBUpgrade {
             var rResult = rgRenameConstraint.Match(scriptPart);
             var bld = new StringBuilder();
             string schemaToUse = SchemaToUse(rResult.Groups["schema"].Value);
-            string novoNome = rResult.Groups["novonome"].Value;
             bld.AppendLineFormat(@"IF SUBSTRING(version() FROM 'PostgreSQL ([0-9]+[.][0-9]+)')::NUMERIC >= 9.2 AND public.fnc_objectoexiste('TABLE', '{0}.{1}', '') THEN", schemaToUse, rResult.Groups["tabela"].Value);
             bld.AppendLineFormat(@"	IF public.fnc_objectoexiste('CONSTRAINT', '{0}.{1}', '{2}') THEN",
                 schemaToUse,
@@ -507,7 +506,7 @@ namespace RENLEREN.Common.DBUpgrade {
             return bld.ToString();
         }
 
-        private string IdentCode(string scriptPart, int level) {
+        private string IndentCode(string scriptPart, int level) {
             return Regex.Replace(scriptPart, @"^(.)", new string('\t', level) + @"$1", RegexOptions.Multiline);
         }
     }

@@ -135,7 +135,7 @@ namespace RENLEREN.Common.Export {
         #region IEnumerable<ExportableColumn> Members
 
         public IEnumerator<ExportableColumn> GetEnumerator() {
-            return ((IEnumerator<ExportableColumn>)this.list.GetEnumerator());
+            return this.list.GetEnumerator();
         }
         #endregion
 

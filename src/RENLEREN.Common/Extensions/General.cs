@@ -407,8 +407,7 @@ namespace System
 
         public static bool IsToday(this DateTime dt)
         {
-            var myDt = dt.Date;
-            return myDt.CompareTo(DateTime.Now.Date) == 0;
+            return dt.Date.CompareTo(DateTime.Now.Date) == 0;
         }
 
         public static bool IsYesterday(this DateTime dt)

@@ -26,19 +26,19 @@ namespace RENLEREN.Common.WebHelpers
         /// <returns>URL da imagem gravada em disco. Se o parametro returnAbsoluteUrl for true a url será no formato absoluto</returns>
         public static string PublishImage(System.Drawing.Image img, string relativeDirectory, string fileName, int width, int height, bool returnAbsoluteUrl = false, bool overwriteFile = false)
         {
-            var _directory = HttpContext.Current.Server.MapPath("~/" + relativeDirectory.TrimStart('~', '/'));
-            if (!Directory.Exists(_directory)) { Directory.CreateDirectory(_directory); };
+            var directory = HttpContext.Current.Server.MapPath("~/" + relativeDirectory.TrimStart('~', '/'));
+            if (!Directory.Exists(directory)) { Directory.CreateDirectory(directory); }
             //Nome do arquivo a ser salvo
             var returnRelativeUrl = ("~/" + relativeDirectory.TrimStart('~').Trim('/', '\\').Replace("\\", "/") + "/" + NormalizeFilePath(fileName));
             var returnUrl = returnAbsoluteUrl ? Ambiente.UrlWebSite + returnRelativeUrl.Remove(0, 1) : returnRelativeUrl.Remove(0, 2);
-            string _absoluteUrlFilePath = HttpContext.Current.Server.MapPath(returnRelativeUrl);
-            if (overwriteFile || !File.Exists(_absoluteUrlFilePath))
+            string absoluteUrlFilePath = HttpContext.Current.Server.MapPath(returnRelativeUrl);
+            if (overwriteFile || !File.Exists(absoluteUrlFilePath))
             {
                 if (width > 0 && height > 0)
                 {
                     img = Desenho.GenerateThumbnail(img, width, height);
                 }
-                img.Save(_absoluteUrlFilePath);
+                img.Save(absoluteUrlFilePath);
             }
             return returnUrl;
         }
@@ -54,13 +54,13 @@ namespace RENLEREN.Common.WebHelpers
         /// <returns></returns>
         public static string PublishTextFile(string fileContent, System.Text.Encoding encoding, string relativeDirectory, string fileName, bool returnAbsoluteUrl = false, bool overwriteFile = false)
         {
-            var _directory = HttpContext.Current.Server.MapPath("~/" + relativeDirectory.TrimStart('~', '/'));
-            var di = Directory.CreateDirectory(_directory);
+            var directory = HttpContext.Current.Server.MapPath("~/" + relativeDirectory.TrimStart('~', '/'));
+            Directory.CreateDirectory(directory);
             var returnRelativeUrl = ("~/" + relativeDirectory.TrimStart('~').Trim('/', '\\').Replace("\\", "/") + "/" + NormalizeFilePath(fileName));
             var returnUrl = returnAbsoluteUrl ? Ambiente.UrlWebSite + returnRelativeUrl.Remove(0, 1) : returnRelativeUrl.Remove(0, 2);
-            string _absoluteUrlFilePath = HttpContext.Current.Server.MapPath(returnRelativeUrl);
-            if (overwriteFile || !File.Exists(_absoluteUrlFilePath))
-                File.WriteAllText(_absoluteUrlFilePath, fileContent, encoding);
+            string absoluteUrlFilePath = HttpContext.Current.Server.MapPath(returnRelativeUrl);
+            if (overwriteFile || !File.Exists(absoluteUrlFilePath))
+                File.WriteAllText(absoluteUrlFilePath, fileContent, encoding);
             return returnUrl;
         }
 
@@ -80,20 +80,20 @@ namespace RENLEREN.Common.WebHelpers
             string relativeDirectoryFinal;
 
             //tentar converter o relativeDirectory para URI (absoluta ou relativa)
-            var _isUriRelativeSucceed = Uri.TryCreate(relativeDirectory, UriKind.RelativeOrAbsolute, out Uri _fileFinalUri);
+            var isUriCreated = Uri.TryCreate(relativeDirectory, UriKind.RelativeOrAbsolute, out Uri fileFinalUri);
 
             //se existiu alguma URI (relativa ou absoluta) criada
-            if (_isUriRelativeSucceed && _fileFinalUri.IsAbsoluteUri)
+            if (isUriCreated && fileFinalUri.IsAbsoluteUri)
             {
                 //cria o diretório, se ainda não existir
                 Directory.CreateDirectory(relativeDirectory);
 
                 //URI relativa do MapPath '~/'
-                var MapPathUri = new Uri(HttpContext.Current.Server.MapPath("~/"));
+                var mapPathUri = new Uri(HttpContext.Current.Server.MapPath("~/"));
 
                 //cria um caminho virtual baseado na URI MapPath x URI do filial 
                 //(para o URL encurtado passar a ter: '~/SUBDIRETORIO-DO-CNES/img/placeholder-LOGO.png') 
-                relativeDirectoryFinal = "~/" + MapPathUri.MakeRelativeUri(_fileFinalUri).ToString() + "/" + NormalizeFilePath(fileName);
+                relativeDirectoryFinal = "~/" + mapPathUri.MakeRelativeUri(fileFinalUri).ToString() + "/" + NormalizeFilePath(fileName);
             }
             else
             {
@@ -101,20 +101,20 @@ namespace RENLEREN.Common.WebHelpers
                 relativeDirectoryFinal = "~/" + relativeDirectory.TrimStart('~') + "/" + NormalizeFilePath(fileName);
             }
             var returnUrl = returnAbsoluteUrl ? Ambiente.UrlWebSite + relativeDirectoryFinal.Remove(0, 1) : relativeDirectoryFinal.Remove(0, 2);
-            var _absoluteUrlFilePath = HttpContext.Current.Server.MapPath(relativeDirectoryFinal);
-            if (overwriteFile || !File.Exists(_absoluteUrlFilePath))
-                File.WriteAllBytes(_absoluteUrlFilePath, fileByteArray);
+            var absoluteUrlFilePath = HttpContext.Current.Server.MapPath(relativeDirectoryFinal);
+            if (overwriteFile || !File.Exists(absoluteUrlFilePath))
+                File.WriteAllBytes(absoluteUrlFilePath, fileByteArray);
 
             return returnUrl;
         }
 
         private static string NormalizeFilePath(string fileName)
         {
-            var _fileNameArray = fileName.Replace("\\", "/").Split('/');
+            var fileNameParts = fileName.Replace("\\", "/").Split('/');
             fileName = "";
-            for (var _i = 0; _i < _fileNameArray.Length; _i++)
+            for (var i = 0; i < fileNameParts.Length; i++)
             {
-                fileName += "/" + FileHelper.NormalizeName(_fileNameArray[_i], true);
+                fileName += "/" + FileHelper.NormalizeName(fileNameParts[i], true);
             }
             return fileName.TrimStart('/');
         }
