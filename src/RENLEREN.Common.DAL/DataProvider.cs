@@ -444,9 +444,8 @@ namespace RENLEREN.Common.DAL
                     }
                     catch (Exception ex)
                     {
-                        var dbCommand= cmd as DbCommand;
-                        var realEx = new SqlException(ex, dbCommand.CommandText, ConnectionContext);
-                        OnSqlCommandError(realEx, dbCommand.CommandText, DateTime.Now.Subtract(startTime));
+                        var realEx = new SqlException(ex, cmd.CommandText, ConnectionContext);
+                        OnSqlCommandError(realEx, cmd.CommandText, DateTime.Now.Subtract(startTime));
                         CloseConnection();
                         throw realEx;
                     }
@@ -550,9 +549,9 @@ namespace RENLEREN.Common.DAL
             var tables = new List<string>();
 
             var conn    = OpenConnection();
-            var chema   = conn.GetSchema("Databases");
+            var schema  = conn.GetSchema("Databases");
 
-            foreach (DataRow row in chema.Rows)
+            foreach (DataRow row in schema.Rows)
             {
                 tables.Add(row[0] as string);
             }
@@ -574,9 +573,9 @@ namespace RENLEREN.Common.DAL
             var tables = new List<string>();
 
             var conn    = OpenConnection();
-            var chema   = conn.GetSchema("Tables");
+            var schema  = conn.GetSchema("Tables");
 
-            foreach (DataRow row in chema.Rows)
+            foreach (DataRow row in schema.Rows)
             {
                 tables.Add(row["table_name"] as string);
             }

@@ -26,8 +26,8 @@ namespace RENLEREN.Common.DAL.ComandoSql
 			;
 		}
 
-		public Where(string columnaName, DbType dbType, OperadorRelacional relationalOperator, object value, OperadorLogico logicalOperator)
-			: base(columnaName, dbType, relationalOperator, value, logicalOperator)
+		public Where(string columnName, DbType dbType, OperadorRelacional relationalOperator, object value, OperadorLogico logicalOperator)
+			: base(columnName, dbType, relationalOperator, value, logicalOperator)
 		{
 			;
 		}
