@@ -9,10 +9,10 @@ namespace RENLEREN.Common.DAL
     {
         private DataProvider dbProvider;
         private ConnectionContext connection;
-        internal AnsiDbInfo(ConnectionContext Connection)
+        internal AnsiDbInfo(ConnectionContext connection)
         {
-            connection = Connection;
-            dbProvider = new DataProvider(Connection);
+            this.connection = connection;
+            dbProvider = new DataProvider(connection);
         }
         public string[] GetColumnNames(string schema, string tableName)
         {

@@ -10,16 +10,16 @@ namespace RENLEREN.Common.DAL
         private IDbInfoProvider  dbinfoProvider;
         private ConnectionContext connection;
 
-        public DbInfo(ConnectionContext Connection)
+        public DbInfo(ConnectionContext connection)
         {
-            connection     = Connection;
+            this.connection = connection;
 
-            InitializeDbInforProvider(connection.Sgbd);
+            InitializeDbInfoProvider(connection.Sgbd);
         }
 
-        private void InitializeDbInforProvider(SGBD sgbd)
+        private void InitializeDbInfoProvider(SGBD sgbd)
         {
-            if        (sgbd == SGBD.PostgreSQL)
+            if (sgbd == SGBD.PostgreSQL)
             {
                 dbinfoProvider = new PgsqlDbInfo(connection);
             }

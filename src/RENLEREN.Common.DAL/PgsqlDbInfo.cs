@@ -18,10 +18,10 @@ namespace RENLEREN.Common.DAL
         public object WhereColletion { get; private set; }
 
         #region ▌Construtor
-        internal PgsqlDbInfo(ConnectionContext Connection)
+        internal PgsqlDbInfo(ConnectionContext connection)
         {
-            connection = Connection;
-            dbProvider = new DataProvider(Connection);
+            this.connection = connection;
+            dbProvider = new DataProvider(connection);
         }
         #endregion
 
