@@ -9,9 +9,9 @@ namespace RENLEREN.Common.BLL
     {
         private DAL.DbInfo dal;
 
-        public DbInfo(ConnectionContext Connection)
+        public DbInfo(ConnectionContext connection)
         {
-            dal = new DAL.DbInfo(Connection);
+            dal = new DAL.DbInfo(connection);
         }
 
         public string[] GetTableNames(string schema) 

@@ -184,7 +184,7 @@ namespace RENLEREN.Common.Tests
             Assert.Equal(typeof(decimal?), columns[2].Type);
             Assert.True(info.GetDbSize("renleren") > 0);
             Assert.StartsWith("PostgreSQL", info.GetDbmsDescription());
-            Assert.Contains("ativo", RENLEREN.Common.BLL.BancoDados.View.PegarDefinicicao(ConnectionContext.GetDefaultConnection(), _schema, "ativos"));
+            Assert.Contains("ativo", RENLEREN.Common.BLL.BancoDados.View.PegarDefinicao(ConnectionContext.GetDefaultConnection(), _schema, "ativos"));
         }
 
         [Fact]

@@ -2,7 +2,7 @@ namespace RENLEREN.Common.BLL.BancoDados
 {
     public class View
     {
-        public static string PegarDefinicicao(ConnectionContext pConnection, string pSchemaName, string pViewName)
+        public static string PegarDefinicao(ConnectionContext pConnection, string pSchemaName, string pViewName)
         {
             return RENLEREN.Common.DAL.BancoDados.View.GetViewDefinition(pConnection, pSchemaName, pViewName);
         }
