@@ -27,8 +27,7 @@ namespace RENLEREN.SecurityCommons
             using (RSACryptoServiceProvider rsa = CreateRSAProvider())
             {
                 rsa.ImportCspBlob(publicKey);
-                Byte[] encryptedData = data;
-                return rsa.Encrypt(encryptedData, false);
+                return rsa.Encrypt(data, false);
             }
         }
 

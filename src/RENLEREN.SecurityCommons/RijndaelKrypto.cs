@@ -94,7 +94,7 @@ namespace RENLEREN.SecurityCommons
         #region Help...
         private static Byte[] Generate256BitsOfRandomEntropy()
         {
-            var randomBytes = new byte[32]; // 32 Bytes will give us 256 bits.
+            var randomBytes = new byte[Keysize / 8]; // 32 Bytes will give us 256 bits.
 
             using (var rngCsp = new RNGCryptoServiceProvider())
             {
