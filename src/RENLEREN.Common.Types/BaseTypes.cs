@@ -112,12 +112,12 @@ namespace RENLEREN.Common.Types
 
         protected virtual void OnPropertyChanged(string name)
         {
-            this.NotifyPropertySeted(name);
+            this.NotifyPropertySet(name);
             if (PropertyChanged != null)
                 PropertyChanged(this, new PropertyChangedEventArgs(name));
         }
 
-        protected void NotifyPropertySeted(string name)
+        protected void NotifyPropertySet(string name)
         {
             if (!this.PropertyHasChanged(name))
                 this.PropertyChangedNames.Add(name.ToLower());
@@ -209,7 +209,7 @@ namespace RENLEREN.Common.Types
             if (attrs.Length == 0)
                 return prop.PropertyType.GetDefault();
 
-            return ((DbColumn)(attrs[0])).DefaultValue;
+            return ((DbColumn)attrs[0]).DefaultValue;
         }
 
         public T GetDefaultValue<T>(string propertyName)

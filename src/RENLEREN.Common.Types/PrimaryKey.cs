@@ -107,15 +107,15 @@ namespace RENLEREN.Common.Types
 
         public override int GetHashCode()
         {
-            int primeNumber = 13;
-            primeNumber = (primeNumber * 7) + (this.ConstraintName == null ? 0 : ConstraintName.GetHashCode());
+            int hashCode = 13;
+            hashCode = (hashCode * 7) + (this.ConstraintName == null ? 0 : ConstraintName.GetHashCode());
             if (MembersCount > 0)
             {
                 foreach (PrimaryKeyMember member in Members)
-                    primeNumber = (primeNumber * 7) + (member == null ? 0 : member.GetHashCode());
+                    hashCode = (hashCode * 7) + (member == null ? 0 : member.GetHashCode());
             }
 
-            return primeNumber;
+            return hashCode;
         }
 
         public override string ToString()
