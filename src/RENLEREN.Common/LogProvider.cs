@@ -34,22 +34,22 @@ namespace RENLEREN.Common
         {
             get
             {
-                var b = false;
+                var enabled = false;
 
                 if (this._sqlLog != null)
                 {
-                    b = (bool)this._sqlLog;
+                    enabled = (bool)this._sqlLog;
                 }
                 else if (Ambiente.IsAspNetApp)
                 {
-                    b = Convert.ToBoolean(ConfigurationManager.AppSettings["SqlLog"]);
+                    enabled = Convert.ToBoolean(ConfigurationManager.AppSettings["SqlLog"]);
                 }
                 else
                 {
-                    b = Settings.SettingsProvider.User.SqlLog;
+                    enabled = Settings.SettingsProvider.User.SqlLog;
                 }
 
-                return b;
+                return enabled;
             }
             set
             {
@@ -61,22 +61,22 @@ namespace RENLEREN.Common
         {
             get
             {
-                var b = false;
+                var enabled = false;
 
                 if (this._debugLog != null)
                 {
-                    b = (bool)this._debugLog;
+                    enabled = (bool)this._debugLog;
                 }
                 else if (Ambiente.IsAspNetApp)
                 {
-                    b = Convert.ToBoolean(ConfigurationManager.AppSettings["DebugLog"]);
+                    enabled = Convert.ToBoolean(ConfigurationManager.AppSettings["DebugLog"]);
                 }
                 else
                 {
-                    b = Settings.SettingsProvider.User.DebugLog;
+                    enabled = Settings.SettingsProvider.User.DebugLog;
                 }
 
-                return b;
+                return enabled;
             }
             set
             {
@@ -88,22 +88,22 @@ namespace RENLEREN.Common
         {
             get
             {
-                var b = false;
+                var enabled = false;
 
                 if (this._errorLog != null)
                 {
-                    b = (bool)this._errorLog;
+                    enabled = (bool)this._errorLog;
                 }
                 else if (Ambiente.IsAspNetApp)
                 {
-                    b = Convert.ToBoolean(ConfigurationManager.AppSettings["ErrorLog"]);
+                    enabled = Convert.ToBoolean(ConfigurationManager.AppSettings["ErrorLog"]);
                 }
                 else
                 {
-                    b = Settings.SettingsProvider.User.ErrorLog;
+                    enabled = Settings.SettingsProvider.User.ErrorLog;
                 }
 
-                return b;
+                return enabled;
             }
             set
             {
