@@ -227,7 +227,7 @@ namespace RENLEREN.VoucherPublisher.Core
             string strCommand = string.Format("SELECT COUNT(1) FROM renlerenshare.comprovanteescaneado WHERE chaveacesso='{0}';", chaveAcesso);
             var db = new DataProvider(this.connectionContext);
             var result = RENLEREN.Common.DAL.BancoDados.Cast.ToInt32(db.ExecuteScalar(strCommand));
-            return (result > 0);
+            return result > 0;
         }
     }
 }
