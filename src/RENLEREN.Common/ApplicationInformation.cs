@@ -32,20 +32,20 @@ namespace RENLEREN.Common
         private static DateTime RetrieveLinkerTimestamp(string filePath) {
             const int PeHeaderOffset = 60;
             const int LinkerTimestampOffset = 8;
-            var b = new byte[2048];
-            FileStream s = null;
+            var buffer = new byte[2048];
+            FileStream stream = null;
 
             try {
-                s = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-                s.Read(b, 0, 2048);
+                stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
+                stream.Read(buffer, 0, buffer.Length);
             } finally {
-                if (s != null) {
-                    s.Close();
+                if (stream != null) {
+                    stream.Close();
                 }
             }
 
-            var i = BitConverter.ToInt32(b, PeHeaderOffset);
-            var secondsSince1970 = BitConverter.ToInt32(b, i + LinkerTimestampOffset);
+            var offset = BitConverter.ToInt32(buffer, PeHeaderOffset);
+            var secondsSince1970 = BitConverter.ToInt32(buffer, offset + LinkerTimestampOffset);
             var dt = new DateTime(1970, 1, 1, 0, 0, 0);
             dt = dt.AddSeconds(secondsSince1970);
             dt = dt.AddHours(TimeZone.CurrentTimeZone.GetUtcOffset(dt).Hours);

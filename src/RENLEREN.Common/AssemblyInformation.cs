@@ -36,18 +36,18 @@ namespace RENLEREN.Common
         private DateTime RetrieveLinkerTimestamp(string filePath) {
             const int peHeaderOffset = 60;
             const int linkerTimestampOffset = 8;
-            var b = new byte[2048];
+            var buffer = new byte[2048];
             FileStream stream = null;
             try {
                 stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-                stream.Read(b, 0, 2048);
+                stream.Read(buffer, 0, buffer.Length);
             } finally {
                 if (stream != null){
                     stream.Close();
                 }
             }
-            var offset = BitConverter.ToInt32(b, peHeaderOffset);
-            var secondsSince1970 = BitConverter.ToInt32(b, offset + linkerTimestampOffset);
+            var offset = BitConverter.ToInt32(buffer, peHeaderOffset);
+            var secondsSince1970 = BitConverter.ToInt32(buffer, offset + linkerTimestampOffset);
             var compileDate = new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(secondsSince1970);
             return compileDate.AddHours(TimeZone.CurrentTimeZone.GetUtcOffset(compileDate).Hours);
         }

@@ -454,7 +454,7 @@ namespace RENLEREN.Common
             {
                 try
                 {
-                    if (!DbConnection.IsDiposedByException())
+                    if (!DbConnection.IsDisposedByException())
                         if (DbConnection.State != ConnectionState.Closed)
                         {
                             DbConnection.Close();

@@ -37,8 +37,7 @@ namespace RENLEREN.Common
             {
                 string str = m.Groups[ 2 ].Value;
                 int i = Convert.ToInt32(str, 16);
-                string result = Convert.ToString (Convert.ToChar (i));
-                return result;
+                return Convert.ToString (Convert.ToChar (i));
             };
 
 
@@ -56,8 +55,7 @@ namespace RENLEREN.Common
         public static string Base64ToString(string pBase64Content)
         {
             string tempFile = "_tmp_" + System.Guid.NewGuid().ToString() + ".mime";
-            string mensagem = FileHelper.ReadTextFileFromBase64(pBase64Content, tempFile).Conteudo;
-            return mensagem;
+            return FileHelper.ReadTextFileFromBase64(pBase64Content, tempFile).Conteudo;
         }
 
 

@@ -37,8 +37,7 @@ namespace RENLEREN.Common
             if (image == null) return null;
 
             var ms = new MemoryStream(image);
-            var resultImage = Image.FromStream(ms);
-            return resultImage;
+            return Image.FromStream(ms);
         }
 
         /// <summary>

@@ -59,8 +59,7 @@ namespace RENLEREN.Common
         /// </summary>
         public MailAddress Contato(string pEmail, string pNome)
         {
-            MailAddress pContato = new MailAddress(pEmail, pNome);
-            return pContato;
+            return new MailAddress(pEmail, pNome);
         }
 
         /// <summary>

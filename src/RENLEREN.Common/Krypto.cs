@@ -46,8 +46,7 @@ namespace RENLEREN.Common
         public static string Base64Encrypt(string texto, System.Text.Encoding encoding)
         {
             byte[] buffer = encoding.GetBytes(texto);
-            string s = Convert.ToBase64String(buffer);
-            return s;
+            return Convert.ToBase64String(buffer);
         }
 
         public static string Base64Decrypt(string texto)
@@ -61,8 +60,7 @@ namespace RENLEREN.Common
                 return null;
 
             byte[] buffer = Convert.FromBase64String(texto);
-            string s = encoding.GetString(buffer);
-            return s;
+            return encoding.GetString(buffer);
         }
 
         #region MD5

@@ -21,12 +21,12 @@ namespace RENLEREN.Common
         {
             get
             {
-                string s = ConfigurationManager.AppSettings["ModeloLog"] ?? "";
-                if (!Regex.IsMatch(s, @"^(1|2)$"))
+                string modelo = ConfigurationManager.AppSettings["ModeloLog"] ?? "";
+                if (!Regex.IsMatch(modelo, @"^(1|2)$"))
                 {
-                    s = "2";
+                    modelo = "2";
                 }
-                return (ModeloLog)Enum.Parse(typeof(ModeloLog), s);
+                return (ModeloLog)Enum.Parse(typeof(ModeloLog), modelo);
             }
         }
 

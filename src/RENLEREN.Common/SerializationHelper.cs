@@ -454,8 +454,7 @@ namespace RENLEREN.Common
                 stream = new XmlNodeReader(document.DocumentElement);
 
                 XmlSerializer ser = new XmlSerializer(type);
-                object result = ser.Deserialize(stream);
-                return result;
+                return ser.Deserialize(stream);
             }
             catch (Exception ex)
             {
@@ -672,8 +671,7 @@ namespace RENLEREN.Common
                 stream.Position = 0;
 
                 DataContractSerializer deserializer = new DataContractSerializer(type);
-                object tempDeserialized = deserializer.ReadObject(stream);
-                return tempDeserialized;
+                return deserializer.ReadObject(stream);
             }
         }
 

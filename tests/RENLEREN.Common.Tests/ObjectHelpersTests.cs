@@ -158,7 +158,7 @@ namespace RENLEREN.Common.Tests
             Assert.True("31/12/2024".IsValidDateFormatBR());
             Assert.True("30/01/2024".IsValidDateFormatBR());
             Assert.False("00/01/2024".IsValidDateFormatBR());
-            Assert.False(new object().IsDisposible());
+            Assert.False(new object().IsDisposable());
             Assert.True("123".IsNumber());
             Assert.True("<a/>".IsXmlValid());
             Assert.False("<a>".IsXmlValid());

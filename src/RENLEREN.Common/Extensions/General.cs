@@ -121,7 +121,7 @@ namespace System
 
 
         [DebuggerNonUserCode()]
-        public static bool IsDiposedByException(this DbConnection conn)
+        public static bool IsDisposedByException(this DbConnection conn)
         {
             try
             {
@@ -140,7 +140,7 @@ namespace System
             }
         }
 
-        public static bool IsDisposible(this object o)
+        public static bool IsDisposable(this object o)
         {
             try
             {
@@ -402,7 +402,7 @@ namespace System
                 vInicio += tamanho;
             }
 
-            return (result.TrimEnd(separator.ToArray()));
+            return result.TrimEnd(separator.ToArray());
         }
 
         public static bool IsToday(this DateTime dt)
