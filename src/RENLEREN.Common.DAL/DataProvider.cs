@@ -111,7 +111,7 @@ namespace RENLEREN.Common.DAL
 
             try
             {
-                if (connectionContext.DbConnection == null || connectionContext.DbConnection.IsDiposedByException())
+                if (connectionContext.DbConnection == null || connectionContext.DbConnection.IsDisposedByException())
                 {
                     connectionContext.DbConnection = DbProviderFactories.GetFactory(connectionContext.ProviderName).CreateConnection();
                 }
@@ -731,7 +731,7 @@ namespace RENLEREN.Common.DAL
         {
             try
             {
-                if (ConnectionContext.DbConnection == null || ConnectionContext.DbConnection.IsDiposedByException())
+                if (ConnectionContext.DbConnection == null || ConnectionContext.DbConnection.IsDisposedByException())
                 {
                     ConnectionContext.DbConnection = DbProviderFactory.CreateConnection();
                 }

@@ -26,8 +26,7 @@ namespace RENLEREN.Common.DAL.ComandoSql
         public static string Format(string pCampo, string pTipoCampo, OperadorRelacional pOperadorRelacional, object pValor)
         {
             var operadorRelacional = RetornaOperadorRelacional(pOperadorRelacional);
-            var stringFormatada = string.Format("{0} {1} {2}", pCampo, operadorRelacional, Format(pTipoCampo, pValor));
-            return stringFormatada;
+            return string.Format("{0} {1} {2}", pCampo, operadorRelacional, Format(pTipoCampo, pValor));
         }
 
         public static string Format(string pCampo,
