@@ -77,12 +77,12 @@ namespace RENLEREN.Common
                 pMensagem.BodyEncoding = System.Text.Encoding.UTF8;
                 pMensagem.IsBodyHtml = pFormatoHTML;
 
-                NetworkCredential pCredentials = new NetworkCredential();
-                pCredentials.UserName = this.usuario;
-                pCredentials.Password = this.senha;
+                NetworkCredential credentials = new NetworkCredential();
+                credentials.UserName = this.usuario;
+                credentials.Password = this.senha;
 
-                SmtpClient pSmtp = new SmtpClient { Host = this.smtpHost, EnableSsl = true, Port = this.smtpPort > 0 ? this.smtpPort : 25, Timeout = 100000, Credentials = pCredentials };
-                pSmtp.Send(pMensagem);
+                SmtpClient smtp = new SmtpClient { Host = this.smtpHost, EnableSsl = true, Port = this.smtpPort > 0 ? this.smtpPort : 25, Timeout = 100000, Credentials = credentials };
+                smtp.Send(pMensagem);
             }
         }
 

@@ -21,19 +21,16 @@ namespace RENLEREN.Common
         /// <param name="pBuffer">Buffer do arquivo</param>
         public static void SaveFile(string pFilePath, byte[] pBuffer)
         {
-            string pFileDirectory = System.IO.Path.GetDirectoryName(pFilePath);
+            string fileDirectory = System.IO.Path.GetDirectoryName(pFilePath);
 
-            if (!Directory.Exists(pFileDirectory))
+            if (!Directory.Exists(fileDirectory))
             {
-                Directory.CreateDirectory(pFileDirectory);
+                Directory.CreateDirectory(fileDirectory);
             }
 
-            using (MemoryStream pMemoryStream = new MemoryStream(pBuffer))
-            {
-                FileStream pOutStream = new FileStream(pFilePath, FileMode.Create);
-                pOutStream.Write(pBuffer, 0, pBuffer.Length);
-                pOutStream.Close();
-            }
+            FileStream outStream = new FileStream(pFilePath, FileMode.Create);
+            outStream.Write(pBuffer, 0, pBuffer.Length);
+            outStream.Close();
         }
 
         /// <summary>
@@ -127,9 +124,9 @@ namespace RENLEREN.Common
         public static ArquivoTexto ReadTextFile(byte[] pBuffer, string pFileName)
         {
             ArquivoTexto arqTexto = null;
-            using (MemoryStream pFile = new MemoryStream(pBuffer))
+            using (MemoryStream memoryStream = new MemoryStream(pBuffer))
             {
-                StreamReader sr = new StreamReader(pFile);
+                StreamReader sr = new StreamReader(memoryStream);
                 arqTexto = new ArquivoTexto(new FileInfo(pFileName), sr.ReadToEnd());
                 sr.Close();
             }
@@ -236,11 +233,11 @@ namespace RENLEREN.Common
         /// <returns>Retorna o caminho do arquivo salvo em disco.</returns>
         public static string SaveFile(string pDiretorio, string pNomeArquivo, Byte[] pBlobArquivo, bool pSobrescrever)
         {
-            String pCaminhoArquivo = Path.Combine(pDiretorio, pNomeArquivo);
-            FileStream pArquivoDownload = new FileStream(pCaminhoArquivo, FileMode.Create);
-            pArquivoDownload.Write(pBlobArquivo, 0, pBlobArquivo.Length);
-            pArquivoDownload.Close();
-            return pCaminhoArquivo;
+            String caminhoArquivo = Path.Combine(pDiretorio, pNomeArquivo);
+            FileStream arquivoDownload = new FileStream(caminhoArquivo, FileMode.Create);
+            arquivoDownload.Write(pBlobArquivo, 0, pBlobArquivo.Length);
+            arquivoDownload.Close();
+            return caminhoArquivo;
         }
 
         /// <summary>
@@ -432,7 +429,6 @@ namespace RENLEREN.Common
                         result = md5.ComputeHash(fileBuffer);
                     break;
             }
-            fileBuffer = null;
             if (removeSeparator)
                 return BitConverter.ToString(result).Replace("-", "");
             else

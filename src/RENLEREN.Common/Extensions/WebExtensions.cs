@@ -45,7 +45,7 @@ namespace System.Web
         /// <returns>Lista dos controles encontrados, vazia caso não encontre nenhum</returns>
         public static List<Control> FindControlsByID(this Control pControleInicial, Regex pRegexProcurar, bool pBuscaHierarquica)
         {
-            List<Control> pListaControles = new List<Control>();
+            List<Control> listaControles = new List<Control>();
 
             foreach (Control item in pControleInicial.Controls)
             {
@@ -55,24 +55,24 @@ namespace System.Web
                     {
                         if (pRegexProcurar.IsMatch(item.ID))
                         {
-                            pListaControles.Add(item);
+                            listaControles.Add(item);
                         }
                     }
 
                     if ((pBuscaHierarquica) && (item.Controls.Count > 0))
                     {
-                        List<Control> pListaRecursiva = FindControlsByID(item, pRegexProcurar, pBuscaHierarquica);
+                        List<Control> listaRecursiva = FindControlsByID(item, pRegexProcurar, pBuscaHierarquica);
 
-                        if (pListaRecursiva != null)
+                        if (listaRecursiva != null)
                         {
-                            pListaControles.AddRange(pListaRecursiva);
+                            listaControles.AddRange(listaRecursiva);
                         }
                     }
                 }
                 catch (Exception) { }
             }
 
-            return pListaControles;
+            return listaControles;
         }
 
         #endregion
@@ -89,7 +89,7 @@ namespace System.Web
         /// <returns>Controle Encontrado, caso não encontre deve retornar 'Nothing'</returns>
         public static T FindControlByClientID<T>(this Control pControleInicial, string pClientIDProcurar, bool pBuscaHierarquica) where T : class
         {
-            T pControleEncontrado = default(T);
+            T controleEncontrado = default(T);
 
             if ((!string.IsNullOrEmpty(pClientIDProcurar)))
             {
@@ -99,16 +99,16 @@ namespace System.Web
                     {
                         if ((item is T) && (item.ClientID == pClientIDProcurar))
                         {
-                            pControleEncontrado = item as T;
+                            controleEncontrado = item as T;
                             break;
                         }
 
                         //Se achou, sai do loop e retorna o controle encontrado
                         if ((pBuscaHierarquica) && (item.Controls.Count > 0))
                         {
-                            pControleEncontrado = FindControlByClientID<T>(item, pClientIDProcurar, pBuscaHierarquica);
+                            controleEncontrado = FindControlByClientID<T>(item, pClientIDProcurar, pBuscaHierarquica);
 
-                            if (pControleEncontrado != null)
+                            if (controleEncontrado != null)
                             {
                                 break;
                             }
@@ -118,7 +118,7 @@ namespace System.Web
                 }
             }
 
-            return pControleEncontrado;
+            return controleEncontrado;
         }
 
         #endregion
