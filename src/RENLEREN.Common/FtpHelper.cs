@@ -88,11 +88,11 @@ namespace RENLEREN.Common
                 using (var fileStream = new FileStream(localFilePath, FileMode.Create))
                 {
                     var buffer = new byte[2048];
-                    var readCount = responseStream.Read(buffer, 0, 2048);
+                    var readCount = responseStream.Read(buffer, 0, buffer.Length);
                     while (readCount > 0)
                     {
                         fileStream.Write(buffer, 0, readCount);
-                        readCount = responseStream.Read(buffer, 0, 2048);
+                        readCount = responseStream.Read(buffer, 0, buffer.Length);
                     }
                 }
             }

@@ -19,16 +19,16 @@ namespace RENLEREN.Common
 
         public LateBindingHelper(string pAssemblyRef, string pTypeFullName)
         {
-            Assembly assembary = Assembly.Load(pAssemblyRef);
-            this.originalType = assembary.GetType(pTypeFullName);
+            Assembly assembly = Assembly.Load(pAssemblyRef);
+            this.originalType = assembly.GetType(pTypeFullName);
             this.originalObject = Activator.CreateInstance(originalType);
         }
 
-        public LateBindingHelper(string pPathOfAssembly, string pNamespace, params object[] pContructorArgs)
+        public LateBindingHelper(string pPathOfAssembly, string pNamespace, params object[] pConstructorArgs)
         {
             Assembly dll = Assembly.LoadFrom(pPathOfAssembly);
             this.originalType = dll.GetType(pNamespace);
-            this.originalObject = Activator.CreateInstance(originalType, pContructorArgs);
+            this.originalObject = Activator.CreateInstance(originalType, pConstructorArgs);
         }
 
         public LateBindingHelper(object pOriginalObject)
@@ -46,12 +46,11 @@ namespace RENLEREN.Common
          
         public object ExecuteMethod(string pMethodName)
         {
-            object result = originalType.InvokeMember(pMethodName,
+            return originalType.InvokeMember(pMethodName,
                         BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.InvokeMethod,
                         null,
                         originalObject,
                         new object[] { });
-            return result;
         }
         public object ExecuteMethod(string pMethodName, params object[] args)
         {
@@ -167,8 +166,8 @@ namespace RENLEREN.Common
 
         public static Type GetType(string pNomeDLL, string pNomeClasse)
         {
-            Assembly assembary = Assembly.Load(pNomeDLL);
-            return assembary.GetType(pNomeClasse);
+            Assembly assembly = Assembly.Load(pNomeDLL);
+            return assembly.GetType(pNomeClasse);
         }
         
 
@@ -206,8 +205,8 @@ namespace RENLEREN.Common
 
         public void SetParameter(string pAssemblyRef, string pNamespace, object pParameterValue)
         {
-            Assembly assembary = Assembly.Load(pAssemblyRef);
-            this.parameterTypes.Add(assembary.GetType(pNamespace));
+            Assembly assembly = Assembly.Load(pAssemblyRef);
+            this.parameterTypes.Add(assembly.GetType(pNamespace));
             this.parameterValues.Add(pParameterValue);
         }
 
