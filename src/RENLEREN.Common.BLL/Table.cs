@@ -331,10 +331,11 @@ namespace RENLEREN.Common.BLL
         /// <returns>The proxied entities.</returns>
         protected virtual System.Collections.Generic.IEnumerable<TTableType> EntityListProxy(System.Collections.Generic.IEnumerable<TTableType> entities)
         {
+            var proxies = new System.Collections.Generic.List<TTableType>();
             foreach (var item in entities)
-                this.EntityProxy(item);
+                proxies.Add(this.EntityProxy(item));
 
-            return entities;
+            return proxies;
         }
 	}
 

@@ -120,6 +120,7 @@ namespace RENLEREN.Common.DAL
                                     param.ParameterName = "@" + detail.Name;
                                     param.Value = detail.Value;
                                     param.Size = detail.DbInfo.MaxLength;
+                                    parameters.RemoveAll(p => p.ParameterName == param.ParameterName);
                                     parameters.Add(param);
                                 }
 

@@ -48,8 +48,6 @@ namespace RENLEREN.Common.Types
                 switch (DbType)
                 {
                     case DbType.Binary:
-                    case DbType.Byte:
-                    case DbType.Currency:
                         break;
                     case DbType.AnsiString:
                     case DbType.AnsiStringFixedLength:
@@ -74,6 +72,7 @@ namespace RENLEREN.Common.Types
                     case DbType.Time:
                         value = String.Format("'{0:HH:mm:ss}'", Value);
                         break;
+                    case DbType.Currency:
                     case DbType.Decimal:
                     case DbType.Double:
                         value = String.Format("{0:N}", Value);

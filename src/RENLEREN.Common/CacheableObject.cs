@@ -74,7 +74,7 @@ namespace RENLEREN.Common {
         }
 
         protected static void SetValue(string key, object value) {
-            if (CacheRetrievingHandled){
+            if (CacheStoringHandled){
                 OnCacheStoring(key, value);
             }else{
                 if (_defaultRepository.ContainsKey(key)){

@@ -28,9 +28,11 @@ namespace RENLEREN.Common
                 Directory.CreateDirectory(fileDirectory);
             }
 
-            FileStream outStream = new FileStream(pFilePath, FileMode.Create);
-            outStream.Write(pBuffer, 0, pBuffer.Length);
-            outStream.Close();
+            using (FileStream outStream = new FileStream(pFilePath, FileMode.Create))
+            {
+                outStream.Write(pBuffer, 0, pBuffer.Length);
+                outStream.Close();
+            }
         }
 
         /// <summary>

@@ -152,7 +152,6 @@ namespace RENLEREN.Common
                 Directory.CreateDirectory(diretorio);
             }
 
-            if (!File.Exists(this.logFile.FullName))
             {
                 try
                 {

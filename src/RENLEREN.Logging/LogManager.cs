@@ -497,7 +497,7 @@ namespace RENLEREN.Logging
             if (LogProvider != null)
                 return LogProvider;
             if (_defaultLogProvider == null)
-                _defaultLogProvider = new DefaultLogProvider();
+                System.Threading.Interlocked.CompareExchange(ref _defaultLogProvider, new DefaultLogProvider(), null);
 
             return _defaultLogProvider;
         }

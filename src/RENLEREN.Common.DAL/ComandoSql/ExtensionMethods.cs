@@ -24,9 +24,9 @@ namespace RENLEREN.Common.DAL.ComandoSql
 		{
 			return Helper.Format("bigint", number);
 		}
-		public static string ToSqlValue(this decimal number, string pNomeCampo, OperadorRelacional pOperador)
+		public static string ToSqlValue(this decimal number)
 		{
-			return Helper.Format(pNomeCampo, "numeric", pOperador, number);
+			return Helper.Format("numeric", number);
 		}
 		#endregion
 

@@ -107,7 +107,7 @@ namespace RENLEREN.Common.DAL.ComandoSql
 		public IWhereEntry this[int index]
 		{
 			get { return whereList[index]; }
-			set { whereList[index] = value; }
+			set { value.From = _from; whereList[index] = value; }
 		}
 
 		#endregion

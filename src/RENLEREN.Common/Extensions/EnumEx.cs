@@ -163,7 +163,7 @@ namespace RENLEREN.Common
             if (int.TryParse(value, out n_value))
             {
                 foreach (Enum enumValue in enumArray)
-                    if ((int)(object)enumValue == n_value)
+                    if (Convert.ToInt64(enumValue) == n_value)
                     {
                         enm = (T)(object)enumValue;
                         return true;

@@ -199,7 +199,7 @@ namespace RENLEREN.Common.Helpers
 
                     if (invariantNames.Contains(invariantName))
                     {
-                        return;
+                        continue;
                     }
 
                     providers.Add(
